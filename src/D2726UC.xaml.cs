@@ -1,3 +1,4 @@
+using System;
 using PdfSharp.Pdf;
 using System.Text.RegularExpressions;
 using System.Windows;

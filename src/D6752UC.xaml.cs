@@ -7,12 +7,7 @@ using System.Windows.Media;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.DocumentObjectModel.Shapes.Charts;
 using PdfSharp.Drawing;
-using MigraDoc.DocumentObjectModel.Fields;
 using DordeVan;
 
 namespace DordeVan

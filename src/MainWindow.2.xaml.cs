@@ -350,13 +350,13 @@ namespace DordeVan
         }
         public async Task<float> ReadScaleValue()
         {
-            float f = await ReadTareDeviceAsync(false, true, ComboBoxScales.Text);
+            float f = await WriteGetWeightBLE(ComboBoxScales.Text, false, true);
             await FlashScale(f);
             return f;
         }
         public async Task ZeroScale()
         {
-            float f = await ReadTareDeviceAsync(true, false, ComboBoxScaleTest.Text);
+            float f = await WriteGetWeightBLE(ComboBoxScaleTest.Text, true, false);
             await FlashScale(f);
         }
         String GetVersionString(List<int> li)
@@ -676,7 +676,7 @@ namespace DordeVan
                 MessageBox.Show("Could not reach the Link-S Box.\r\nIt may be out of range.", "BLE Error!");
                 return;
             }
-            await WriteAsyncRes(ID, TbLinkS_IdGuidCOFE, ba.ToArray());
+            await Read(ID, TbLinkS_IdGuidCOFE, "", ba.ToArray());
 
 
             char c;
@@ -723,7 +723,7 @@ namespace DordeVan
             if (BTWatch != null)
             {
                 BTWatch.Stopped -= BTWatch_Stopped;
-                BTWatch.Received -= OnAdvertisementReceived;
+                BTWatch.Received -= OnReceived;
             }
             BTWatch = new BluetoothLEAdvertisementWatcher();
             BTWatch.ScanningMode = BluetoothLEScanningMode.Active;
@@ -736,7 +736,7 @@ namespace DordeVan
             BTWatch.SignalStrengthFilter.OutOfRangeThresholdInDBm = -90;
             // Subscribe to the Received event handler
 
-            BTWatch.Received += OnAdvertisementReceived;
+            BTWatch.Received += OnReceived;
             // Set the timeout to five seconds
             BTWatch.SignalStrengthFilter.OutOfRangeTimeout = TimeSpan.FromMilliseconds(5000);
             BTWatch.SignalStrengthFilter.SamplingInterval = TimeSpan.FromMilliseconds(2000);
@@ -766,8 +766,8 @@ namespace DordeVan
                 w.ScanningMode = BluetoothLEScanningMode.Active;
                 w.SignalStrengthFilter.InRangeThresholdInDBm = -80;
                 w.SignalStrengthFilter.OutOfRangeThresholdInDBm = -90;
-                w.Received -= OnAdvertisementReceived;
-                w.Received += OnAdvertisementReceived;
+                w.Received -= OnReceived;
+                w.Received += OnReceived;
                 w.Stopped -= BTWatch_Stopped;
                 w.Stopped += BTWatch_Stopped;
                 w.SignalStrengthFilter.OutOfRangeTimeout = TimeSpan.FromMilliseconds(5000);
@@ -777,6 +777,7 @@ namespace DordeVan
             Stopping = false;
         }
 
+#if OLD_BLE_LAYER // the old Bluetooth layer: no caller, names state that exists nowhere (see README)
         async private void OnAdvertisementReceived(BluetoothLEAdvertisementWatcher bw,
        BluetoothLEAdvertisementReceivedEventArgs args)
         {
@@ -1029,6 +1030,7 @@ namespace DordeVan
 
             return false;
         }
+#endif
         void PrintStatus(GattCommunicationStatus status, String s)
         {
             Status = s + " Result: " + status.ToString();
@@ -1041,11 +1043,12 @@ namespace DordeVan
             {
                 return (false, Array.Empty<byte>());
             }
-            var rv = await ReadCharacteristicAsync(bleId, g);
+            var rv = await ReadStringFromBLE(bleId, g);
             MainTabControl.IsEnabled = true;
             return rv;
         }
 
+#if OLD_BLE_LAYER // the old Bluetooth layer: no caller, names state that exists nowhere (see README)
         async Task<(bool, byte[])> ReadCharacteristicAsync(String bleId, Guid g)
         {
             bool res = false;
@@ -1235,5 +1238,6 @@ namespace DordeVan
                 MainTabControl.IsEnabled = true;
             return (rga, rv);
         }
+#endif
     }
 }

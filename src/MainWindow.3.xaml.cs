@@ -89,7 +89,7 @@ namespace DordeVan
             if (address == null || !CheckScale(ref address, false))
                 return;
 
-            (float value, string id, byte st, List<string> stl, string sn) = await ReadAllByAddressAsync(address);
+            (float value, string id, byte st, List<string> stl, string sn) = await GetScaleData(address);
 
             StrFirmwareVersionVersion = GetVersionString(FwVer);
             CheckFirmwareVersions();
@@ -142,7 +142,7 @@ namespace DordeVan
             if (!CheckScale(ref bleId, false))
                 return;
 
-            await WriteAsync(bleId, g, data, rebooting);
+            await Write(bleId, g, rebooting, data);
             // Dispatcher.Invoke keeps the clear on the UI thread whichever thread the await
             // resumes on.
             if (rebooting)
@@ -698,12 +698,12 @@ namespace DordeVan
 
         private void BtnScaleTestTare_Click(object sender, RoutedEventArgs e)
         {
-            ReadTareDeviceAsync(true,  true, ComboBoxScaleTest.Text);
+            WriteGetWeightBLE(ComboBoxScaleTest.Text, true, true);
         }
 
         private void BtnScaleTestRead_Click(object sender, RoutedEventArgs e)
         {
-             ReadTareDeviceAsync(false, true, ComboBoxScaleTest.Text);
+             WriteGetWeightBLE(ComboBoxScaleTest.Text, false, true);
         }
 
         private void BtnWriteLinkS_ID_Click(object sender, RoutedEventArgs e)
@@ -771,7 +771,7 @@ namespace DordeVan
                         FirmUpdate.Add(fu);
                         SetProgressBar(fu);
 
-                        DoBgWork(this, new DoWorkEventArgs(fu));
+                        BackgroundWorker_DoWork(this, new DoWorkEventArgs(fu));
                     }
                     else
                         MessageBox.Show("Bin file size is too small", "Bin file Error!");

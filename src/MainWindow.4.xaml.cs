@@ -10,14 +10,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using static DordeVan.Constants;
-using ArtisanScale_ComponentLib;
 using Windows.Devices.Enumeration;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Storage.Streams;
-using DordeVan.Pages;
-using auditwindowneo;
 using PdfSharp.Pdf;
 using DordeVan.Properties;
 

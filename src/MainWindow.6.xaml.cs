@@ -30,7 +30,7 @@ namespace DordeVan
             List<uint> readCheckSums = new List<uint>();
             string errMsg = "";
             try {
-                DispatchProgress("Getting Device", fup);
+                DispatchProgress("Getting Device", fup, 0);
 
                 using (var device = bluetoothLEDevice = await BluetoothLEDevice.FromIdAsync(fup.bleId)) {
                     if (bluetoothLEDevice != null) {
@@ -56,7 +56,7 @@ namespace DordeVan
                                             if (charResult != null && charResult.Status == GattCommunicationStatus.Success && charResult.Characteristics.Count > 0) {
                                                 abcdCharacteristic = charResult.Characteristics[0];
 
-                                                DispatchProgress("Starting Update", fup);
+                                                DispatchProgress("Starting Update", fup, 0);
                                                 var wroteIt = await WriteCharacteristic(daefCharacteristic, BitConverter.GetBytes((int)0));
                                                 if (wroteIt) {
                                                     // Ceiling division. For 1000 bytes and incr 240 this
@@ -65,7 +65,7 @@ namespace DordeVan
                                                     var numLoops = (fup.ba.Length / fup.incr);
                                                     if ((numLoops * fup.incr) < fup.ba.Length) { numLoops++; }
                                                     while (true) {
-                                                        DispatchProgress("Sending Packet " + i + " of " + numLoops, fup);
+                                                        DispatchProgress("Sending Packet " + i + " of " + numLoops, fup, 0);
                                                         int count = fup.incr;
                                                         // Only the last packet is short. With 1000 bytes,
                                                         // incr 240 and cur 960, count is 40.
@@ -180,7 +180,7 @@ namespace DordeVan
                                                     }
 
                                                     // After the loop, i is numLoops + 1.
-                                                    DispatchProgress("Reading CheckSum " + i + " of " + numLoops, fup);
+                                                    DispatchProgress("Reading CheckSum " + i + " of " + numLoops, fup, 0);
                                                     if (feedCharacteristic != null) {
                                                         var answer = await ReadCharacteristic(feedCharacteristic);
                                                         if (answer.Item1) {
@@ -197,7 +197,7 @@ namespace DordeVan
                                                             } else {
                                                                 // The checksum matched, so the image is confirmed
                                                                 // and DAEF is told to apply it.
-                                                                DispatchProgress("Finishing Update", fup);
+                                                                DispatchProgress("Finishing Update", fup, 0);
                                                                 try {
                                                                     if (daefCharacteristic != null) {
                                                                         // Written without response because the device
@@ -224,32 +224,32 @@ namespace DordeVan
                                                         await AbortUpdateAsync("ERROR! FEED=NULL!\n\n" + errMsg, fup, 8, daefCharacteristic);
                                                     }
                                                 } else {
-                                                    await AbortUpdateAsync("Starting Update Failed!\n\n" + errMsg, fup, (int)7);
+                                                    await AbortUpdateAsync("Starting Update Failed!\n\n" + errMsg, fup, (int)7, null);
                                                 }
                                             } else {
-                                                await AbortUpdateAsync("Get Chararacteristic Update Failed\n\n" + errMsg, fup, (int)6);
+                                                await AbortUpdateAsync("Get Chararacteristic Update Failed\n\n" + errMsg, fup, (int)6, null);
                                             }
                                         } else {
-                                            await AbortUpdateAsync("Get Chararacteristic Weight Failed!\n\n" + errMsg, fup, (int)5);
+                                            await AbortUpdateAsync("Get Chararacteristic Weight Failed!\n\n" + errMsg, fup, (int)5, null);
                                         }
                                     } else {
-                                        await AbortUpdateAsync("Get Chararacteristic Command Failed!\n\n" + errMsg, fup, (int)4);
+                                        await AbortUpdateAsync("Get Chararacteristic Command Failed!\n\n" + errMsg, fup, (int)4, null);
                                     }
                                     // Only the first service matching 0181 is used. Reaching the
                                     // line after the loop means no service matched.
                                     return;
                                 }
                             }
-                            await AbortUpdateAsync("Get The Service Failed!\n\n" + errMsg, fup, (int)3);
+                            await AbortUpdateAsync("Get The Service Failed!\n\n" + errMsg, fup, (int)3, null);
                         } else {
-                            await AbortUpdateAsync("Get Services Failed!\n\n" + errMsg, fup, (int)2);
+                            await AbortUpdateAsync("Get Services Failed!\n\n" + errMsg, fup, (int)2, null);
                         }
                     } else {
-                        await AbortUpdateAsync("Get Device Failed!\n\n" + errMsg, fup, (int)1);
+                        await AbortUpdateAsync("Get Device Failed!\n\n" + errMsg, fup, (int)1, null);
                     }
                 }
             } catch (Exception ex) {
-                await AbortUpdateAsync(ex.ToString(), fup, 9999);
+                await AbortUpdateAsync(ex.ToString(), fup, 9999, null);
             }
         }
     }

@@ -102,7 +102,7 @@ namespace DordeVan
                      // The key includes the address suffix, so each device is added once.
                      if (!bleNames.Contains(devName2))
                      {
-                        (bool ok, byte[] version) = await ReadCharacteristicAsync(Id, GuidFwVerBEEF);
+                        (bool ok, byte[] version) = await ReadStringFromBLE(Id, GuidFwVerBEEF);
                         // Version bytes are applied only when more than three arrived.
                         if (ok && (version.Length > 3)) SetFirmWareVersion(version);
 

@@ -1,4 +1,3 @@
-using ChartInterface;
 using System;
 using System.Diagnostics.Eventing.Reader;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Windows.Devices.WiFi;
 using Windows.UI.Popups;
-using WPFDemo;
 using System.Drawing;
 using System.Drawing.Printing;
 using Color = System.Drawing.Color;
@@ -22,25 +20,15 @@ using Windows.Storage;
 using System.IO.Compression;
 using Windows.Security.Cryptography.DataProtection;
 using Windows.Media.Protection.PlayReady;
-using EMMA.Pages;
-using DocumentFormat.OpenXml.Office2010.Excel;
-using NanoDLP;
 using System.Windows.Media.Animation;
-using WFA_BusinessLib;
-using static Azure.Core.HttpHeader;
 using Windows.Devices.Enumeration;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Security.Cryptography;
-using System.Data.SQLite;
-using Google.Protobuf.WellKnownTypes;
-using Chart.BL;
-using PdfSharp.Capabilities;
 using DordeVan;
 using Windows.Storage.Pickers;
 using System.Runtime.InteropServices;
-using DordeVan.Util;
 
 namespace DordeVan
 {

@@ -16,7 +16,6 @@ using System.Security.Policy;
 using static System.Net.WebRequestMethods;
 using Windows.Devices.Bluetooth.Advertisement;
 using System.Runtime.InteropServices;
-using static MIRA.ETWAddrLogs;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using Button = System.Windows.Controls.Button;
@@ -289,7 +288,7 @@ namespace DordeVan
                 using var stream = new Windows.Storage.Streams.DataWriter();
                 stream.WriteBytes(data);
 
-                var writeSuccessful = await ch.WriteValueAsync(stream.DetachBuffer());
+                var writeSuccessful = await ch.WriteValueAsync(stream.DetachBuffer(), GattWriteOption.WriteWithoutResponse);
 
                 if (writeSuccessful == GattCommunicationStatus.Success)
                 {

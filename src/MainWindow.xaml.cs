@@ -46,6 +46,7 @@ namespace DordeVan
 		List<int> FwFileVer = new();
 		List<int> FwVer = new();
         Guid GuidFwVerBEEF;
+        Guid GuidModelPlatform;
 
 		private int wTimer;
 		private bool processing;
@@ -352,7 +353,7 @@ namespace DordeVan
 						finished = uc.CheckFinished();
 						break;
 					}
-				case (int)TESTS.QAQCMA:
+				case (int)TESTS.QCMA:
 					{
 						QAQCMAUC? uc = (QAQCMAUC)tb.uc!;
 						projId = uc.ProjNameTextBox.Text;
@@ -504,7 +505,7 @@ namespace DordeVan
 										uc11.td = td;
 										CoInfoTextBox.Text = uc11.FillData();
 										break;
-									case (int)TESTS.QAQCMA:
+									case (int)TESTS.QCMA:
 										QAQCMAUC uc12 = (QAQCMAUC)ts.uc!;
 										uc12.td = td;
 										CoInfoTextBox.Text = uc12.FillData();
@@ -610,7 +611,7 @@ namespace DordeVan
 										uc11.td = u.ParseFile(sa1, fileName, ref uc11.TabControlQAQCTest, ref uc11.BtnNext, ref uc11.ButtonSkipToEnd);
 										CoInfoTextBox.Text = uc11.FillData();
 										break;
-									case (int)TESTS.QAQCMA:
+									case (int)TESTS.QCMA:
 										QAQCMAUC uc12 = (QAQCMAUC)ts.uc!;
 										uc12.td = u.ParseFile(sa1, fileName, ref uc12.TabControlQAQCMATest, ref uc12.BtnNext, ref uc12.ButtonSkipToEnd);
 										CoInfoTextBox.Text = uc12.FillData();

@@ -1,4 +1,3 @@
-using MigraDoc.DocumentObjectModel;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
@@ -2402,7 +2401,7 @@ namespace DordeVan
                         // A spanning cell is as wide as the columns it covers combined.
                         w += widths[k2 + i].Width;
                     }
-                    XFont f = new XFont(font.Name, font.Size, fontStyle[ndx2]);
+                    XFont f = new XFont(font.FontFamily.Name, font.Size, fontStyle[ndx2]);
                     PDFCell c = new PDFCell(x2, y, w, padding[ndx2], margin[ndx2],borders[ndx2], l[ndx2], f, a[ndx2], gfx,foreColors[ndx2]);
                     XRect r = c.DrawCell(out string str);
                     x2 += r.Width;
@@ -2574,7 +2573,7 @@ namespace DordeVan
             string imagepath = u.GetLogoPath();
             double pageWidth = pw.Point;
             double x = (pageWidth - 150) / 2;
-            double y = Unit.FromCentimeter(1.5).Point; 
+            double y = XUnit.FromCentimeter(1.5).Point; 
             DrawImage(imagepath, x, y, 150, 75);
             return y + 75;
         }
@@ -2620,9 +2619,9 @@ namespace DordeVan
             }
 
             XTextFormatter tf = new XTextFormatter(gfx);
-            XRect rect = new XRect(pageWidth - 30 - size.Width, Unit.FromCentimeter(1.5).Point, size.Width, size.Height * sa.Length);
+            XRect rect = new XRect(pageWidth - 30 - size.Width, XUnit.FromCentimeter(1.5).Point, size.Width, size.Height * sa.Length);
             tf.DrawString(s, font, XBrushes.Black, rect, XStringFormats.TopLeft);
-            return size.Height * sa.Length + Unit.FromCentimeter(1.5).Point;
+            return size.Height * sa.Length + XUnit.FromCentimeter(1.5).Point;
         }
 
 
@@ -2637,9 +2636,9 @@ namespace DordeVan
             XSize size = GetMaxWidth(font, sa);
 
             XTextFormatter tf = new XTextFormatter(gfx);
-            XRect rect = new XRect(30, Unit.FromCentimeter(1.5).Point, size.Width, size.Height * sa.Length);
+            XRect rect = new XRect(30, XUnit.FromCentimeter(1.5).Point, size.Width, size.Height * sa.Length);
             tf.DrawString(s, font, XBrushes.Black, rect, XStringFormats.TopLeft);
-            return size.Height * sa.Length + Unit.FromCentimeter(1.5).Point;
+            return size.Height * sa.Length + XUnit.FromCentimeter(1.5).Point;
         }
 
         /// <summary>

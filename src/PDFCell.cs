@@ -2,8 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
 
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;

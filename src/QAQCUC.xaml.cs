@@ -2008,25 +2008,25 @@ namespace DordeVan {
 			}
 			TestData t = u.GetTd(path);
 			switch (t.Idata[3]) {
-				case (byte)AASTHO.T329:
+				case (byte)TESTS.T329:
 					Parse329(t, path);
 					break;
-				case (byte)AASTHO.T308:
+				case (byte)TESTS.T308:
 					Parse308(t, path);
 					break;
-				case (byte)AASTHO.T27:
+				case (byte)TESTS.T27:
 					Parse27(t, path);
 					break;
-				case (byte)AASTHO.T30:
+				case (byte)TESTS.T30:
 					Parse30(t, path);
 					break;
-				case (byte)AASTHO.T255:
+				case (byte)TESTS.T255:
 					Parse255(t, path);
 					break;
-				case (byte)AASTHO.T209:
+				case (byte)TESTS.T209:
 					Parse209(t, path);
 					break;
-				case (byte)AASTHO.T166: {
+				case (byte)TESTS.T166: {
 						String[] sts = buttonName.Split('_');
 						int i;
 						if ((sts.Length < 2) || !int.TryParse(sts[1], out i)) {
@@ -2035,7 +2035,7 @@ namespace DordeVan {
 						Parse166(t, path, i);
 					}
 					break;
-				case (byte)AASTHO.T331: {
+				case (byte)TESTS.T331: {
 						String[] sts = buttonName.Split('_');
 						int i;
 						if ((sts.Length < 2) || !int.TryParse(sts[1], out i)) {

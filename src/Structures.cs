@@ -22,6 +22,25 @@ namespace DordeVan
         public DateTime[] DtData;
         public bool IsDeleted;
 
+        public enum STRINGS { COMPANY_INFO = 0, TECH_NAME = 1, JOB_ID = 2, METHOD = 3, NO_ID_STRING = 4, TEST_CONTAINER_TYPE = 5, TEST_LAB_NUMBER = 6, MIX_TYPE = 7, AGG_SOURCE = 8, SAMPLE_NUMBER = 9, SAMPLED_BY = 10, TEST_PATH = 11, END = 72 }
+        // T 30 and T 329 name the same layout in two ways.
+        public enum SDATA {
+            wsCompanyInfo = 0, weCoInfo = 0, wsTechnician = 1, weTechInit = 1, wsID = 2, pId = 2, AdditionalColumnHeading = 3,
+            wsSampleSize = 4, SamSize = 4, wsLabNumber = 6, LabNum = 6, wsMixType = 7, MixType = 7, wsSource = 8, Source = 8,
+            wsSampleNumber = 9, SamNumb = 9, wsSampleBy = 10, SamBy = 10, FileName = 11, CompleteFileName = 11, MassT308File = 12, MassT255File = 13
+        }
+        public enum INDATAS { WSID = 0, TEST_LAB_NUMBER = 1, MAX_AGGREGATE_SIZE = 2, TEST_TYPE = 3, BAG_TYPE = 4, TAB_SAVE_COUNT = 5, NUMBER_OF_SAMPLES = 6, OVEN_FACTOR = 7, END = 10 }
+        public enum RESULTS {
+            MASS_A = 0, MASS_B = 1, MASS_D1 = 2, MASS_D2 = 3, MASS_D3 = 4, MASS_E = 5, MASS_E1 = 6, MASS_E2 = 7, MASS_C = 8, MASS_D = 9, MASS_F = 10,
+            GM = 11, DENSITY = 12, PERCENT_H2O = 13, WATER_TEMP_C = 14, PERCENT_VOIDS = 15, SAM_DIA = 16, THICKNESS = 17,
+            MAX_PER_H2O = 18, WATER_BASE = 19, GSE = 20, GSB = 21,
+            // The TargetsLimits block, the same slots as QAQCMAFDATA 306-320.
+            VMA = 306, VMA_MIN = 307, VFA = 308, MIN_VFA = 309, MAX_VFA = 310, VTM = 311, VTM2 = 312, VTM3 = 313, VTM4 = 314, VTM5 = 315,
+            VTM6 = 316, VTM7 = 317, VTM8 = 318, VTM9 = 319, VTM10 = 320, END = 322
+        }
+        public enum DATE_DATA { TEST_DATE = 0, SAMPLE_DATE = 1, END = 2 }
+        public enum TestTypes { SieveWithT30 = 6, WaterAbsorption = 7, DryUnitWeight = 9 }
+
 
         public TestData(int testType)
         {
@@ -170,7 +189,7 @@ namespace DordeVan
             string str = Enum.GetName(typeof(TESTS), type);
             
             // The WPF Name joins with an underscore because a Name cannot hold a space, while the
-            // label uses a space, e.g. MICRO_2 and "MICRO 2".
+            // label uses a space, e.g. T27_2 and "T27 2".
             b = new CircleProgressBar() { Value = 0, Name = (str ?? "T331")+"_"+cnt.ToString(), IsTabStop = false };
             this.name = b.LabelText = (str ?? "T331") +" "+ cnt.ToString();
 
@@ -185,43 +204,43 @@ namespace DordeVan
 
             switch (type)
             {
-                case (int)TESTS.MICRO:
+                case (int)TESTS.T27:
                     uc = new T27UC(MW, b);
                     break;
-                case (int)TESTS.PET:
+                case (int)TESTS.T30:
                     uc = new T30UC(MW, b);
                     break;
-                case (int)TESTS.STEAM:
+                case (int)TESTS.T166:
                     uc = new T166UC(MW, b);
                     break;
-                case (int)TESTS.ALLERGEN:
+                case (int)TESTS.T209:
                     uc = new T209UC(MW, b);
                     break;
-                case (int)TESTS.SSS:
+                case (int)TESTS.T255:
                     uc = new T255UC(MW, b);
                     break;
-                case (int)TESTS.WOOD:
+                case (int)TESTS.T269:
                     uc = new T269UC(MW, b);
                     break;
-                case (int)TESTS.GLUTEN:
+                case (int)TESTS.T308:
                     uc = new T308UC(MW, b);
                     break;
-                case (int)TESTS.ALUM:
+                case (int)TESTS.T329:
                     uc = new T329UC(MW, b);
                     break;
-                 case (int)TESTS.BPA:
+                 case (int)TESTS.D2726:
                     uc = new D2726UC(MW, b);
                     break;
-                case (int)TESTS.NP:
+                case (int)TESTS.D2041:
                     uc = new D2041UC(MW, b);
                     break;
-                case (int)TESTS.MPF:
+                case (int)TESTS.D6752:
                     uc = new D6752UC(MW, b);
                     break;
                 case (int)TESTS.QAQC:
                     uc = new QAQCUC(MW, b);
                     break;
-                case (int)TESTS.MEAT:
+                case (int)TESTS.QCMA:
                     uc = new QAQCMAUC(MW, b);
                     break;
                 default:

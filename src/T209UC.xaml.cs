@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using System.Text.RegularExpressions;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
-using MigraDoc.DocumentObjectModel;
-using TextFrame = MigraDoc.DocumentObjectModel.Shapes.TextFrame;
 using PdfSharp.Drawing.Layout;
 
 namespace DordeVan

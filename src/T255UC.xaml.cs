@@ -13,6 +13,14 @@ using DordeVan.Properties;
 
 namespace DordeVan
 {
+    /// <summary>
+    /// Indexes into td.Sdata; sampleDate indexes td.DtData.
+    /// </summary>
+    public static class BHNDATA
+    {
+        public const int wsCo = 0, Tester = 1, proj = 2, PanId = 3, bagSize = 4, labNum = 6, bns = 7, source = 8, bhn = 9, sampler = 10, FullName = 11, sampleDate = 1;
+    }
+
     public partial class T255UC : UserControl
     {
         public T255UC(MainWindow MW, CircleProgressBar cb)
@@ -131,7 +139,7 @@ namespace DordeVan
         public string FillData()
         {
             CompanyInfoTextBox.Text = td.Sdata[BHNDATA.wsCo];
-            CustomerInfoTextBox.Text = td.customer.Sdata[CUSTDATA.company];
+            CustomerInfoTextBox.Text = td.customer.Sdata[(int)CSDATA.CustomerInfo];
             LabNumTextBox.Text = td.Sdata[BHNDATA.labNum];
             MixtypeTextBox.Text = td.Sdata[BHNDATA.bns];
             ProjIdTextBox.Text = td.Sdata[BHNDATA.proj];
@@ -204,13 +212,13 @@ namespace DordeVan
             td.Sdata[BHNDATA.Tester] = TechTextBox.Text;
             // changed is set only when the customer name differs. It is passed to SaveTestData and
             // then cleared.
-            if (!td.customer.Sdata[CUSTDATA.company].Equals(CustomerInfoTextBox.Text))//only instantiate new customer if customer name is different
+            if (!td.customer.Sdata[(int)CSDATA.CustomerInfo].Equals(CustomerInfoTextBox.Text))//only instantiate new customer if customer name is different
             {
                 changed = true;
-                td.customer.Sdata[CUSTDATA.company] = CustomerInfoTextBox.Text;
+                td.customer.Sdata[(int)CSDATA.CustomerInfo] = CustomerInfoTextBox.Text;
             }
             // Stores the last customer so the constructor can prefill it next time.
-            if (!td.customer.Sdata[CUSTDATA.company].Equals(DordeVan.Properties.Settings1.Default.PrevCustomer))//remember the last customer entered
+            if (!td.customer.Sdata[(int)CSDATA.CustomerInfo].Equals(DordeVan.Properties.Settings1.Default.PrevCustomer))//remember the last customer entered
             {
                 DordeVan.Properties.Settings1.Default.PrevCustomer = CustomerInfoTextBox.Text;
                 DordeVan.Properties.Settings1.Default.Save();

@@ -6,9 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using AWinOven;
 using DordeVan.Properties;
-using Inscale;
 using PdfSharp.Pdf;
 
 namespace DordeVan
@@ -45,6 +43,14 @@ namespace DordeVan
 			NU7,
 			end
 		}
+		/// <summary>
+		/// Indexes into td.Sdata.
+		/// </summary>
+		public enum TSDATA { CoInfo = 0, Tech = 1, ProjId = 2, OvMet = 3, Ssize = 4, LabNo = 6, MixT = 7, MatSrc = 8, SampleNo = 9, SampledBy = 10, TestFile = 11, T329ses = 12 }
+		/// <summary>
+		/// Indexes into td.DtData.
+		/// </summary>
+		public enum DateAndTime { TestDate = 1 }
 		private readonly Brush I2Blue = new SolidColorBrush(Color.FromArgb(255, 34, 64, 131));
 		private bool changed;
 		private bool T329loaded;
@@ -78,7 +84,7 @@ namespace DordeVan
 			// A stored T329 session name means the moisture value came from a loaded T329 test.
 			T329loaded = td.Sdata[(int) TSDATA.T329ses].Length > 0;
 			CompanyInfoTextBox.Text = td.Sdata[(int) TSDATA.CoInfo];
-			CustomerInfoTextBox.Text = td.customer.Sdata[(int) CustomerData.CustomerTitle];
+			CustomerInfoTextBox.Text = td.customer.Sdata[(int) CSDATA.CustomerInfo];
 			LabNumTextBox.Text = td.Sdata[(int) TSDATA.LabNo];
 			MixtypeTextBox.Text = td.Sdata[(int) TSDATA.MixT];
 			ProjIdTextBox.Text = td.Sdata[(int) TSDATA.ProjId];
@@ -178,7 +184,7 @@ namespace DordeVan
 		private void LoadPage1Data()
 		{
 			TechTextBox.Text = td.Sdata[(int) TSDATA.Tech];
-			CustomerInfoTextBox.Text = td.customer.Sdata[(int) CustomerData.CustomerTitle];
+			CustomerInfoTextBox.Text = td.customer.Sdata[(int) CSDATA.CustomerInfo];
 			CompanyInfoTextBox.Text = td.Sdata[(int) TSDATA.CoInfo];
 
 			MixtypeTextBox.Text = td.Sdata[(int) TSDATA.MixT];
@@ -211,11 +217,11 @@ namespace DordeVan
 			td.Sdata[(int) TSDATA.Tech] = TechTextBox.Text;
 			// A changed customer is also saved as PrevCustomer, which the constructor uses to
 			// prefill the next new test.
-			if (td.customer.Sdata[(int) CustomerData.CustomerTitle] == null ||
-				!td.customer.Sdata[(int) CustomerData.CustomerTitle].Equals(CustomerInfoTextBox.Text))
+			if (td.customer.Sdata[(int) CSDATA.CustomerInfo] == null ||
+				!td.customer.Sdata[(int) CSDATA.CustomerInfo].Equals(CustomerInfoTextBox.Text))
 			{
 				changed = true;
-				td.customer.Sdata[(int) CustomerData.CustomerTitle] = CustomerInfoTextBox.Text;
+				td.customer.Sdata[(int) CSDATA.CustomerInfo] = CustomerInfoTextBox.Text;
 				Settings1.Default.PrevCustomer = CustomerInfoTextBox.Text;
 				Settings1.Default.Save();
 			}

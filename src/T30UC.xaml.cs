@@ -933,7 +933,7 @@ namespace DordeVan
                 {
                     if (ButtonTestType == (int)TestData.TestTypes.WaterAbsorption)
                     {
-                        td.Fdata[(int)T30FDATA.MT308] = t.Fdata[(int)WaterAbs.MassSat];
+                        td.Fdata[(int)T30FDATA.MT308] = t.Fdata[(int)T308UC.TFDATA308.FinalMass];
                         this.TextBoxMfT308.Text = td.Fdata[(int)T30FDATA.MT308].ToString("0.###");
                         td.Sdata[(int)TestData.SDATA.MassT308File] = file;
                         T308loaded = true;
@@ -942,7 +942,7 @@ namespace DordeVan
                     {
                         // The T 255 mass is the difference of the two masses read from the opened
                         // test.
-                        float tempM = t.Fdata[(int)DryUnitWeight.MassTot] - t.Fdata[(int)DryUnitWeight.MT308];
+                        float tempM = t.Fdata[(int)T255UC.T255FDATA.FinalMass] - t.Fdata[(int)T255UC.T255FDATA.ConMass];
                         td.Fdata[(int)T30FDATA.MT255] = tempM;
                         TextBoxMT255.Text = Math.Round(tempM, 2, MidpointRounding.AwayFromZero).ToString();
                         td.Sdata[(int)TestData.SDATA.MassT255File] = file;

@@ -19,7 +19,7 @@ namespace DordeVan
     {
         bool changed = false;
 
-        public TestData? td;
+        public TestData td;
         MainWindow mw;
         CircleProgressBar CirProgBar;
 
@@ -52,14 +52,14 @@ namespace DordeVan
         public string FillData()
         {
             CompanyInfoTextBox.Text = td.Sdata[(int)TestData.SDATA.weCoInfo];
-            CustomerInfoTextBox.Text = td.customer.Sdata[(int)TestData.CUSTOMERSDATA.CusInfo];
+            CustomerInfoTextBox.Text = td.customer.Sdata[(int)CSDATA.CustomerInfo];
             LabNumTextBox.Text = td.Sdata[(int)TestData.SDATA.LabNum];
             MixtypeTextBox.Text = td.Sdata[(int)TestData.SDATA.MixType];
             ProjIdTextBox.Text = td.Sdata[(int)TestData.SDATA.pId];
             SampledByTextBox.Text = td.Sdata[(int)TestData.SDATA.SamBy];
-            SampleDatePicker.SelectedDate = td.DtData[(int)TestData.DTDATA.sampletime];
+            SampleDatePicker.SelectedDate = td.DtData[(int)TDTDATA.sampleDate];
 
-            SampleDatePicker.Text = td.DtData[(int)TestData.DTDATA.sampletime].ToShortDateString();
+            SampleDatePicker.Text = td.DtData[(int)TDTDATA.sampleDate].ToShortDateString();
 
             SampleNumTextBox.Text = SampleNumTextBox2.Text = td.Sdata[(int)TestData.SDATA.SamNumb];
             SampleSizeTextBox.Text = td.Sdata[(int)TestData.SDATA.SamSize];
@@ -127,21 +127,21 @@ namespace DordeVan
         }
         public void SaveData()
         {
-            SampleDatePicker.Text = td.DtData[(int)TestData.DTDATA.sampletime].ToShortDateString();
+            SampleDatePicker.Text = td.DtData[(int)TDTDATA.sampleDate].ToShortDateString();
             td.Sdata[(int)TestData.SDATA.weCoInfo] = CompanyInfoTextBox.Text;
             td.Sdata[(int)TestData.SDATA.LabNum] = LabNumTextBox.Text;
             td.Sdata[(int)TestData.SDATA.weTechInit] = TechTextBox.Text;
 
             // changed is set only for customer info, project id and sample number. It is passed to
             // SaveTestData and cleared after the save.
-            if (!td.customer.Sdata[(int)TestData.CUSTOMERSDATA.CusInfo].Equals(CustomerInfoTextBox.Text))
+            if (!td.customer.Sdata[(int)CSDATA.CustomerInfo].Equals(CustomerInfoTextBox.Text))
             {
                 changed = true;
-                td.customer.Sdata[(int)TestData.CUSTOMERSDATA.CusInfo] = CustomerInfoTextBox.Text;
+                td.customer.Sdata[(int)CSDATA.CustomerInfo] = CustomerInfoTextBox.Text;
             }
             // The customer is stored in settings so the constructor can prefill it for the next
             // test.
-            if (!td.customer.Sdata[(int)TestData.CUSTOMERSDATA.CusInfo].Equals(Settings1.Default.PrevCustomer))
+            if (!td.customer.Sdata[(int)CSDATA.CustomerInfo].Equals(Settings1.Default.PrevCustomer))
             {
                 Settings1.Default.PrevCustomer = CustomerInfoTextBox.Text;
                 Settings1.Default.Save();

@@ -798,37 +798,37 @@ namespace DordeVan
             string selection;
             switch ((TESTS)type)
             {
-                case TESTS.T_27:
+                case TESTS.T27:
                     selection = "T 27";
                     break;
-                case TESTS.T_30:
+                case TESTS.T30:
                     selection = "T 30";
                     break;
-                case TESTS.T_166:
+                case TESTS.T166:
                     selection = "T 166";
                     break;
-                case TESTS.T_209:
+                case TESTS.T209:
                     selection = "T 209";
                     break;
-                case TESTS.T_255:
+                case TESTS.T255:
                     selection = "T 255";
                     break;
-                case TESTS.T_269:
+                case TESTS.T269:
                     selection = "T 269";
                     break;
-                case TESTS.T_308:
+                case TESTS.T308:
                     selection = "T 308";
                     break;
-                case TESTS.T_329:
+                case TESTS.T329:
                     selection = "T 329";
                     break;
-                case TESTS.D_2041:
+                case TESTS.D2041:
                     selection = "D 2041";
                     break;
-                case TESTS.D_2726:
+                case TESTS.D2726:
                     selection = "D 2726";
                     break;
-                case TESTS.D_6752:
+                case TESTS.D6752:
                     selection = "D 6752";
                     break;
                 case TESTS.QAQC:
@@ -1229,38 +1229,38 @@ namespace DordeVan
             }
             switch ((TESTS)td.Idata[(int)TestData.INDATAS.TEST_TYPE])
             {
-                case TESTS.T_27:
+                case TESTS.T27:
                     comment = "AASHTO T 27";
                     break;
-                case TESTS.T_30:
+                case TESTS.T30:
                     comment = "AASHTO T 30";
                     break;
-                case TESTS.T_166:
+                case TESTS.T166:
                     comment = "AASHTO T 166";
                     break;
-                case TESTS.T_209:
+                case TESTS.T209:
                     comment = "AASHTO T 209";
                     break;
-                case TESTS.T_255:
+                case TESTS.T255:
                     comment = "AASHTO T 255";
                     break;
-                case TESTS.T_269:
+                case TESTS.T269:
                     comment = "AASHTO T 269";
                     isProject = true;
                     break;
-                case TESTS.T_308:
+                case TESTS.T308:
                     comment = "AASHTO T 308";
                     break;
-                case TESTS.T_329:
+                case TESTS.T329:
                     comment = "AASHTO T 329";
                     break;
-                case TESTS.D_6752:
+                case TESTS.D6752:
                     comment = "ASTM D6752";
                     break;
-                case TESTS.D_2041:
+                case TESTS.D2041:
                     comment = "ASTM D2041";
                     break;
-                case TESTS.D_2726:
+                case TESTS.D2726:
                    comment = "ASTM D2726";
                     break;
                 case TESTS.QAQC:
@@ -1716,12 +1716,12 @@ namespace DordeVan
         /// <returns></returns>
         public int GetScaleCode(int ComboBoxScaleIndx)
         {
-            // Combo index 0 maps to OhausPortaBal. Any result outside OhausPortaBal to SCALE_END -
-            // 1 falls back to OhausPortaBal.
-            int scale = ComboBoxScaleIndx + (int)PublicAccessClass.SERIAL_interrogators.OhausPortaBal;
-            if (scale < (int)PublicAccessClass.SERIAL_interrogators.OhausPortaBal || scale >= (int)PublicAccessClass.SERIAL_interrogators.SCALE_END)
+            // Combo index 0 maps to Ohaus. Any result outside Ohaus to end - 1 falls back to
+            // Ohaus.
+            int scale = ComboBoxScaleIndx + (int)ScaleModels.Ohaus;
+            if (scale < (int)ScaleModels.Ohaus || scale >= (int)ScaleModels.end)
             {
-                scale = (int)PublicAccessClass.SERIAL_interrogators.OhausPortaBal;
+                scale = (int)ScaleModels.Ohaus;
             }
             return scale;
         }
@@ -1892,51 +1892,51 @@ namespace DordeVan
             int testType;
             if (s.Contains(" T 27 "))
             {
-                testType = (int)TESTS.T_27;
+                testType = (int)TESTS.T27;
             }
             else if (s.Contains(" T 30 "))
             {
-                testType = (int)TESTS.T_30;
+                testType = (int)TESTS.T30;
             }
             else if (s.Contains(" T 166 "))
             {
-                testType = (int)TESTS.T_166;
+                testType = (int)TESTS.T166;
             }
             else if (s.Contains(" T 209 "))
             {
-                testType = (int)TESTS.T_209;
+                testType = (int)TESTS.T209;
             }
             else if (s.Contains(" T 255 "))
             {
-                testType = (int)TESTS.T_255;
+                testType = (int)TESTS.T255;
             }
             else if (s.Contains(" T 269 "))
             {
-                testType = (int)TESTS.T_269;
+                testType = (int)TESTS.T269;
             }
             else if (s.Contains(" T 308 "))
             {
-                testType = (int)TESTS.T_308;
+                testType = (int)TESTS.T308;
             }
             else if (s.Contains(" T 329 "))
             {
-                testType = (int)TESTS.T_329;
+                testType = (int)TESTS.T329;
             }
             else if (s.Contains(" D2041 "))
             {
-                testType = (int)TESTS.D_2041;
+                testType = (int)TESTS.D2041;
             }
             else if (s.Contains(" D2726 "))
             {
-                testType = (int)TESTS.D_2726;
+                testType = (int)TESTS.D2726;
             }
             else if (s.Contains(" D6752 "))
             {
-                testType = (int)TESTS.D_6752;
+                testType = (int)TESTS.D6752;
             }
             else if (s.StartsWith("QC MOVING"))
             {
-                testType = (int)TESTS.QMP;
+                testType = (int)TESTS.QCMA;
             }
             else if (s.Contains("QA/QC"))
             {
