@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using DordeVan.Properties;
+using PdfSharp.Fonts;
 
 namespace DordeVan {
     /// <summary>
@@ -15,6 +16,7 @@ namespace DordeVan {
                 Settings1.Default.AppDir = Path.Combine(Settings1.Default.RootDir, "EMMA");
                 Settings1.Default.Save();
             }
+            GlobalFontSettings.FontResolver = new CalibriFontResolver();
             base.OnStartup(e);
         }
     }

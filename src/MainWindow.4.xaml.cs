@@ -57,14 +57,14 @@ public partial class MainWindow : Window
             }
         }
 
-        // Any exception here, including reading tstrs[0] when nothing was added above, leaves the
-        // method without a message.
+        // tstrs[0] is read only when the shown test was added above. Any exception here leaves
+        // the method without a message.
         try
         {
             for (int i = 0; i < TestList.Count; i++)
             {
                 s1 = GetProjString(i);
-                if (s1 == tstrs[0]) { continue; }
+                if (tstrs.Count > 0 && s1 == tstrs[0]) { continue; }
                 if (s1.Length > 0)
                 {
                     tstrs.Add(s1);
@@ -336,7 +336,9 @@ public partial class MainWindow : Window
     }
     public void RepeatTest(Control uc, TestData td)
     {
-        // td is changed in place, so the caller's TestData also becomes incomplete and renamed.
+        // The repeat gets its own arrays, so the caller's test keeps its state, save path and name.
+        td.Fdata = (float[])td.Fdata.Clone(); td.Idata = (int[])td.Idata.Clone(); td.Sdata = (string[])td.Sdata.Clone(); td.DtData = (DateTime[])td.DtData.Clone();
+        td.customer.Sdata = (string[])td.customer.Sdata.Clone(); td.customer.Idata = (int[])td.customer.Idata.Clone();
         List<string> strs = new List<string>();
         List<int> ints = new List<int>();
 

@@ -394,13 +394,13 @@ namespace DordeVan
 			for (int i = 0; i < sTmp.Count; i++)
 				sFilter += "|" + sTmp[i] + "|" + sTmp[i] + " *.xml";
 			sFilter += "|All Files|*.*";
-			// After the loop, mytype holds the last TESTS name found for values 0 to 13. Adding 2
-			// converts its position in sTmp to a one-based FilterIndex behind the leading "EMMA
-			// Files" entry, so position 0 selects filter 2.
-			int sIdx = mytype is not null ? sTmp.IndexOf(mytype) + 2 : 0;
+			// mytype is the selected test's name followed by a space. Adding 2 converts its position
+			// in sTmp to a one-based FilterIndex behind the leading "EMMA Files" entry, so position
+			// 0 selects filter 2.
+			_ = u.GetTestTypeFromString(ComboBoxTests.Text, out mytype);
+			int sIdx = sTmp.IndexOf(mytype.Trim()) + 2;
 			// mytype is reused as the file name pattern, the selected test's prefix followed by
 			// *.xml.
-			_ = u.GetTestTypeFromString(ComboBoxTests.Text, out mytype);
 			mytype += "*.xml";
 
 			OpenFileDialog of = new()
@@ -422,7 +422,7 @@ namespace DordeVan
 						continue;
 					// The extension test ignores case, so .XML files also take the new-format
 					// path.
-					if (fileName.ToLower().EndsWith("xml"))  // new encrypted XML format
+					if (fileName.ToLower().EndsWith("xml"))  // plain XmlSerializer XML
 					{
 						TestData td = new(0);
 						try

@@ -1207,8 +1207,8 @@ namespace DordeVan
             int div = 10;
             // Replaces the font parameter, so every table on this page uses 9-point Calibri.
             font = new("Calibri", 9);
-            AddListString("Project #:", td.Sdata[2] , ref l);
-            AddListString("Project Name:",  td.Sdata[6] , ref l);
+            AddListString("Project #:", td.Sdata[9] , ref l);
+            AddListString("Project Name:",  td.Sdata[2] , ref l);
             AddListString("Test Date:",  td.Sdata[7] , ref l);
             AddListString("Date Received:",  td.Sdata[8] , ref l);
 
@@ -2297,10 +2297,8 @@ namespace DordeVan
 
             if (direct != null && csvPath.Length > 4)
             {
-                // The last four characters are replaced: "report.abc" becomes "report.csv", and
-                // the file written is "report2.csv".
+                // The last four characters are replaced: "report.abc" becomes "report.csv".
                 csvPath = csvPath[0..^4] + ".csv";
-                string tempCSVPath = csvPath[0..^4] + "2.csv";
 
                 try
                 {
@@ -2313,7 +2311,7 @@ namespace DordeVan
                
                         // Encoding.UTF8 writes a byte order mark; the lines include non-ASCII
                         // units such as ° and ³.
-                        File.WriteAllLines(tempCSVPath, ls, Encoding.UTF8);
+                        File.WriteAllLines(csvPath, ls, Encoding.UTF8);
                     }
                 }
                 catch (Exception e)

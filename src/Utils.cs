@@ -91,7 +91,7 @@ namespace DordeVan
 
         private string gResult = "";
 
-        private readonly uint FineNessCkbx;
+        private readonly uint FineNessCkbx = 0x12AA940; // the sieves FinenessModulus sums, 37.5 mm to 0.150 mm
 
         private readonly string logoPath = Path.Combine(Properties.Settings1.Default.AppDir, "CoLogo.jpg");
         private readonly string prevLogo = Path.Combine(Properties.Settings1.Default.AppDir, "PrevCoLogo.jpg");
@@ -437,9 +437,9 @@ namespace DordeVan
                 }
                 return "";
             }
-            if (Math.Abs( v - limitMin) < VtmRange)
+            if (v < limitMin)
             {
-                return "VMA should be less than or equal to" + limitMin.ToString();
+                return "VMA should be greater than or equal to " + limitMin.ToString();
             }
             return "";
         }
@@ -1206,8 +1206,7 @@ namespace DordeVan
         public string GetSieveStr(int i)
         {
             // Example: 13 gives "4.75mm (#4)".
-            string units = (i < (int)SVMM.s0_075) ? "mm" : "μm";
-            return Svmm[i] + units + " (" + Svin[i] + ')';
+            return Svmm[i] + "mm (" + Svin[i] + ')';
         }
 
         public decimal GetSumSieves(float[] Fdata,int baseIndex)
@@ -1610,11 +1609,11 @@ namespace DordeVan
             string newPath = "";
             // Records go under AppDir\customer\test folder, where the test folder is the comment
             // text passed in by SaveTestData.
-            string dPath = Path.Combine(Properties.Settings1.Default.AppDir, CompanyName, testFolder);
             if (CompanyName.Length > 50)
             {
                 CompanyName = CompanyName[..50];
             }
+            string dPath = Path.Combine(Properties.Settings1.Default.AppDir, CompanyName, testFolder);
             if (CreateDirectory(dPath))
             {
                 int count = 1;

@@ -288,7 +288,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("145403328")]
+        [global::System.Configuration.DefaultSettingValueAttribute("153791936")]
         public uint SieveCkBx {
             get {
                 return ((uint)(this["SieveCkBx"]));
