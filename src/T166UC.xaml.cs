@@ -48,8 +48,8 @@ namespace DordeVan
 
         /// <summary>
         /// Restores every control from td and returns the company info. Setting the mass boxes
-        /// raises TextChanged, which parses the "0.0" text back into Fdata, so stored masses end up
-        /// rounded to 0.1.
+        /// raises TextChanged, which parses the "0.0" text back into Fdata, so the stored masses
+        /// are put back afterwards.
         /// </summary>
         public string FillData()
         {
@@ -65,9 +65,11 @@ namespace DordeVan
             SampleSizeTextBox.Text = td.Sdata[4];
             SourceTextBox.Text = td.Sdata[8];
 
+            float a = td.Fdata[0], b = td.Fdata[1], c = td.Fdata[8];
             TextBoxMassA.Text = TextBoxMassAF.Text = td.Fdata[0].ToString("0.0");
             TextBoxMassB.Text = TextBoxMassBF.Text = td.Fdata[1].ToString("0.0");
             TextBoxMassC.Text = TextBoxMassCF.Text = td.Fdata[8].ToString("0.0");
+            td.Fdata[0] = a; td.Fdata[1] = b; td.Fdata[8] = c;
 
             TechTextBox.Text = td.Sdata[1];
 
@@ -190,16 +192,15 @@ namespace DordeVan
             float wmass = td.Fdata[1] - td.Fdata[0];
             float amass = td.Fdata[1] - td.Fdata[8];
             lblT166Warn1.Visibility = mass <= 0 ? Visibility.Visible : Visibility.Hidden;
-            lblT166Warn2.Visibility = wmass <= 0 ? Visibility.Visible : Visibility.Hidden;
-            lblT166Warn2.Visibility = amass <= 0 ? Visibility.Visible : Visibility.Hidden;
+            lblT166Warn2.Visibility = wmass <= 0 || amass <= 0 ? Visibility.Visible : Visibility.Hidden;
             LabelGmb.Content = ""; ;
             LabelGmb.Foreground = Brushes.Red; BtnCreatePdf.Visibility = Visibility.Hidden;
             LabelGmb.FontSize = 16;
             // Missing masses are checked in A, B, C order, and only the first one found is
             // reported.
             if (td.Fdata[0] <= 0F) { LabelGmb.Content = ("You must have a valid Dry Mass value!"); }
-            else if (td.Fdata[1] <= 0F) { LabelGmb.Content = ("You must have a valid Bag Mass value!"); }
-            else if (td.Fdata[8] <= 0F) { LabelGmb.Content = ("You must have a valid Final Mass value!"); }
+            else if (td.Fdata[1] <= 0F) { LabelGmb.Content = ("You must have a valid SSD Mass value!"); }
+            else if (td.Fdata[8] <= 0F) { LabelGmb.Content = ("You must have a valid Submerged Mass value!"); }
             else
             {
                 if (mass <= 0F)

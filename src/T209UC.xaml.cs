@@ -67,7 +67,7 @@ namespace DordeVan
             TechTextBox.Text = td.Sdata[1];
             // This is the same Gmm formula as CalcAll, clamped at zero. CalcAll at the end
             // rewrites LabelGmm in any case.
-            float densityValue = td.Fdata[0] / (td.Fdata[0] - td.Fdata[1] - td.Fdata[8]);
+            float densityValue = td.Fdata[0] / (td.Fdata[0] - (td.Fdata[1] - td.Fdata[8]));
             if (densityValue <= 0.0f)
                 densityValue = 0.0f;
             LabelGmm.FontSize = 26;
@@ -201,7 +201,7 @@ namespace DordeVan
                 LabelGmm.Content = "You must have a valid Submerged Mass!";
             else if (td.Fdata[8] <= 0.0f)
                 LabelGmm.Content = "You must have a valid Submerged Bowl Mass!";
-            else if (volMassTop < 0.0f)
+            else if (volMassTop <= 0.0f)
             {
                 LabelGmm.FontSize = 12.0f;
                 LabelGmm.Content = "The Mass 'B' must be greater than Mass 'C'.";

@@ -206,7 +206,7 @@ namespace DordeVan
 
         public void SaveData()
         {
-            SampleDatePicker.Text = td.DtData[BHNDATA.sampleDate].ToShortDateString();
+            _ = DateTime.TryParse(SampleDatePicker.Text, out td.DtData[BHNDATA.sampleDate]);
             td.Sdata[BHNDATA.wsCo] = CompanyInfoTextBox.Text;
             td.Sdata[BHNDATA.labNum] = LabNumTextBox.Text;
             td.Sdata[BHNDATA.Tester] = TechTextBox.Text;
@@ -222,6 +222,11 @@ namespace DordeVan
             {
                 DordeVan.Properties.Settings1.Default.PrevCustomer = CustomerInfoTextBox.Text;
                 DordeVan.Properties.Settings1.Default.Save();
+            }
+            if (!td.Sdata[BHNDATA.proj].Equals(ProjIdTextBox.Text))
+            {
+                changed = true;
+                td.Sdata[BHNDATA.proj] = ProjIdTextBox.Text;
             }
             td.Sdata[BHNDATA.bns] = MixtypeTextBox.Text;
             td.Sdata[BHNDATA.source] = SourceTextBox.Text;
@@ -306,16 +311,16 @@ namespace DordeVan
         }
 
         /// <summary>
-        /// Moisture is a percent of the wet sample mass, with both masses taken net of the
+        /// Moisture is a percent of the dry sample mass, with both masses taken net of the
         /// container. Example: container 100 g, container and wet 600 g, final dry 550 g gives (500
-        /// - 450) / 500 × 100 = 10.00.
+        /// - 450) / 450 × 100 = 11.11.
         /// </summary>
         private void CalcMoisture()
         {
             Utils u = new Utils();
             decimal numerator = (decimal)(td.Fdata[(int)T255FDATA.Mp0] - td.Fdata[(int)T255FDATA.ConMass]);
             decimal denominator = (decimal)(td.Fdata[(int)T255FDATA.FinalMass] - td.Fdata[(int)T255FDATA.ConMass]);
-            numerator = CalCPercent(numerator, denominator);
+            numerator = denominator != 0 ? (numerator - denominator) / denominator * 100 : 0;
             td.Fdata[(int)T255FDATA.MOISTURE] = (float)numerator;
             TextBoxMassMoist.Text = u.Rf(numerator, 2);
         }

@@ -104,7 +104,7 @@ namespace DordeVan {
             TabControlT27Test.SelectedIndex = 0;
             CompanyInfoTextBox.Text = Properties.Settings1.Default.CoInfo;
             CustomerInfoTextBox.Text = Properties.Settings1.Default.PrevCustomer;
-            CompanyInfoTextBox.Text = Properties.Settings1.Default.CoInfo;
+            LabNumTextBox.Text = Properties.Settings1.Default.LabNumber;
             TechTextBox.Text = Properties.Settings1.Default.Tech;
             BtnCreatePdf.Visibility = Visibility.Hidden;
             SampleDatePicker.SelectedDate = System.DateTime.Now;
@@ -116,10 +116,13 @@ namespace DordeVan {
             // does not save it again.
             RadioButtonCumulative.IsChecked = Properties.Settings1.Default.IsCumulative;
             RadioButtonIndividual.IsChecked = !Properties.Settings1.Default.IsCumulative;
+            td.Idata[(int)T27IDATA.isCumulative] = Properties.Settings1.Default.IsCumulative ? 1 : 0;
             RadioButtonCumulative.Checked += RadioButtonCumulative_Checked;
             RadioButtonIndividual.Checked += RadioButtonIndividual_Checked;
-            // New tests start as washed.
-            td.Idata[(int)T27IDATA.UsedT11] = 1;
+            // New tests start as washed, with both check boxes showing it.
+            CheckCheckBox(true);
+            // The result labels exist from the start, so the first mass typed can be shown.
+            GridRes_Loaded(GridRes, new());
         }
 
 
@@ -185,6 +188,7 @@ namespace DordeVan {
                 RadioButtonIndividual.IsChecked = true;
             } else {
                 RadioButtonIndividual.IsChecked = false;
+                RadioButtonCumulative.IsChecked = true;
             }
             RadioButtonCumulative.Checked += RadioButtonCumulative_Checked;
             RadioButtonIndividual.Checked += RadioButtonIndividual_Checked;
@@ -293,11 +297,11 @@ namespace DordeVan {
             if (td.Sdata[9].Length == 0) {
                 td.Sdata[9] = this.SampleNumTextBox.Text = "1";
             }
+            td.Idata[(int)T27IDATA.SieveCheckBoxes] = (int)SieveCheckBoxes;
             // GetPage1Data runs as the argument, so the page 1 fields are in td before it is
             // saved.
             u.SaveTestData(ref td, GetPage1Data());
             changed = false;
-            td.Idata[(int)T27IDATA.SieveCheckBoxes] = (int)SieveCheckBoxes;
             this.ProjIdTextBox.Text = td.Sdata[2].ToString();
         }
 
@@ -572,15 +576,12 @@ namespace DordeVan {
                     }
 
                     this.gridLbls[i * 3 + 2].Content = u.Rf(this.PerPass[j], 1);
-                    int r = sieveIndexes[i] >= 27 ? 1 : 0;
-                    this.gridLbls[i * 3 + 4].Content = u.Rf(this.RepPerPass[j], r);
                 }
                 this.PerRet[this.PerRet.Length - 1] = u.CalPerRetT27(this.TotMass[PerRet.Length - 1], td);
                 this.PerPass[this.PerRet.Length - 1] = e100 - this.PerRet[this.PerRet.Length - 1];
                 this.RepPerPass[this.PerRet.Length - 1] = this.PerPass[this.PerRet.Length - 1] + (decimal)td.Fdata[(int)T27FDATA.Cpan];
                 gridLbls[sieveIndexes.Count * 3 - 2].Content = u.Rf(this.PerRet[this.PerRet.Length - 1], 1);
                 gridLbls[sieveIndexes.Count * 3 - 1].Content = u.Rf(this.PerPass[this.PerRet.Length - 1], 1);
-                gridLbls[sieveIndexes.Count * 3 + 1].Content = u.Rf(this.RepPerPass[this.PerRet.Length - 1], 0);
             }
 
             // tw is the sieved total for the current mode and feeds the loss, the constant and the
@@ -603,7 +604,7 @@ namespace DordeVan {
             //Calculate Percent Reatained Total
             Utils u = new();
 
-            gridLbls[gridLbls.Count - 4].Content = u.Gs(PerRet, SieveCheckBoxes, 1);
+            gridLbls[gridLbls.Count - 2].Content = u.Gs(PerRet, SieveCheckBoxes, 1);
             decimal fm = u.FinenessModulus(td, SieveCheckBoxes, RadioButtonCumulative.IsChecked == true, sieveIndexes);
             td.Fdata[(int)T27FDATA.FinenessModulus] = (float)fm;
 
@@ -782,8 +783,8 @@ namespace DordeVan {
                 case "TK":
                     CustomerInfoTextBox.Focus();
                     break;
-                case "MfT308":
-                    TextBoxMT27.Focus();
+                case "MT27":
+                    TbT11MI.Focus();
                     break;
                 case "TbMassBeforeWash":
                     TbMassAfterWash.Focus();
@@ -1342,6 +1343,7 @@ namespace DordeVan {
             td.Idata[(int)T27IDATA.SieveCheckBoxes] = (int)SieveCheckBoxes;
             GridRes.Children.Clear();
             GridRes.ColumnDefinitions.Clear();
+            GridRes.RowDefinitions.Clear();
 
             RowDefinition myRowDefinition = new();
             // Four columns: sieve name, mass, percent retained, percent passing.

@@ -77,6 +77,9 @@ namespace DordeVan
 			BtnNext.Content = "Next";
 			ButtonSkipToEnd.Visibility = Visibility.Collapsed;
 			BtnZeroScaleFinal.Visibility = Visibility.Collapsed;
+			// The method and oven-correction controls show what td holds.
+			CalFactorInOven(td.Idata[7]);
+			RadioButtonProcedureChanged(td.Sdata[(int)TSDATA.OvMet].Contains('A'));
 		}
 
 		public string FillData()
@@ -307,8 +310,8 @@ namespace DordeVan
 
 		/// <summary>
 		/// Derives Mi and Mf and the adjusted binder content from the stored readings. Returns
-		/// false only under Method A when |Mbs1 - Mv| exceeds 5, and true otherwise (false also
-		/// when Fdata is null).
+		/// true only when the adjusted binder, Mi and Mf are positive and, under Method A,
+		/// |Mbs1 - Mv| is at most 5 (false also when Fdata is null).
 		/// </summary>
 		public bool CalcAll()
 		{
@@ -330,15 +333,15 @@ namespace DordeVan
                 LabPerDif.Content = "";
             }
 
-            // Method A takes the binder content as entered. Temperature compensation is subtracted
-            // only when the correction was not entered in the oven.
+            // Method A takes the binder content as entered. The correction factor is subtracted
+            // only when it was not entered in the oven.
             if (RadioButtonMethodA.IsChecked == true)
             {
 				td.Fdata[(int)TFDATA308.FinalMass] = td.Fdata[(int)TFDATA308.BaSa2] - td.Fdata[(int)TFDATA308.BasketMass];
 				td.Fdata[(int)TFDATA308.AdjBinderContent] = td.Fdata[(int)TFDATA308.BinderContent] - td.Fdata[(int)TFDATA308.MoistCont];
-				td.Fdata[(int)TFDATA308.AdjBinderContent] -= td.Fdata[(int)TFDATA308.CorFact];
+				td.Fdata[(int)TFDATA308.AdjBinderContent] -= td.Fdata[(int)TFDATA308.TempComp];
 				if (CorrInputF.IsChecked == false)
-					td.Fdata[(int)TFDATA308.AdjBinderContent] -= td.Fdata[(int)TFDATA308.TempComp];
+					td.Fdata[(int)TFDATA308.AdjBinderContent] -= td.Fdata[(int)TFDATA308.CorFact];
 			}
 			else
 			{
@@ -359,6 +362,7 @@ namespace DordeVan
 				&& td.Fdata[(int)TFDATA308.InitialMass] > 0 && td.Fdata[(int)TFDATA308.FinalMass] > 0)
 			{
 				BtnCreatePdf.Visibility = Visibility.Visible;
+				isVerified = true;
 			}
 			AddTextChange();
 			if (RadioButtonMethodA.IsChecked == true && Math.Abs(td.Fdata[(int)TFDATA308.BaSa1] - td.Fdata[(int)TFDATA308.InitMassVerification]) > 5)
@@ -369,9 +373,8 @@ namespace DordeVan
 			}
 			else
 			{
-				BtnCreatePdf.Visibility = Visibility.Visible;
 				LabelWarn2.Visibility = LblMvWarn.Visibility = Visibility.Hidden;
-				return true;
+				return isVerified;
 			}
 		}
 
@@ -1110,9 +1113,9 @@ namespace DordeVan
 			const int idx = (int) TFDATA308.MoistCont;
             int idx2 = 54;
 
-			// The moisture value is copied only when td329.Idata[3] is not negative. Otherwise
-			// nothing on this test changes.
-			if (td329.Idata[3] > -1)
+			// The moisture value is copied only from a T 329 file. Otherwise nothing on this test
+			// changes.
+			if (td329.Idata[3] == (int)TESTS.T329)
             {
                 td.Fdata[idx] = td329.Fdata[idx2];
                 // The boxes are set before the flag and file name. Any echo of these writes

@@ -88,8 +88,11 @@ namespace DordeVan
             this.BtnZeroScaleFinal.Visibility = Visibility.Collapsed;
             this.RadioButtonCumulative.IsChecked = Properties.Settings1.Default.IsCumulative;
             this.RadioButtonIndividual.IsChecked = !Properties.Settings1.Default.IsCumulative;
+            td.Idata[(int)T30IDATA.isCumulative] = Properties.Settings1.Default.IsCumulative ? 1 : 0;
             RadioButtonCumulative.Checked += RadioButtonCumulative_Checked;
             RadioButtonIndividual.Checked += RadioButtonIndividual_Checked;
+            // The result labels exist from the start, so the first mass typed can be shown.
+            Grid_Loaded(this.gridRes, new RoutedEventArgs());
         }
 
         /// <summary>
@@ -926,7 +929,7 @@ namespace DordeVan
             if (b.Name != null && s != null)
             {
                 _ = int.TryParse(b.Name.Substring(b.Name.Length - 1), out int ButtonIndex);
-                int ButtonTestType = u.GetTestTypeFromString(s, out string comment);
+                int ButtonTestType = (int)Enum.Parse<TestData.TestTypes>(s);
                 TestData t = u.OpenXml(ButtonTestType, out file);
                 // An empty file name means no test was opened.
                 if (file.Length > 0)

@@ -127,7 +127,7 @@ namespace DordeVan
         }
         public void SaveData()
         {
-            SampleDatePicker.Text = td.DtData[(int)TDTDATA.sampleDate].ToShortDateString();
+            _ = DateTime.TryParse(SampleDatePicker.Text, out td.DtData[(int)TDTDATA.sampleDate]);
             td.Sdata[(int)TestData.SDATA.weCoInfo] = CompanyInfoTextBox.Text;
             td.Sdata[(int)TestData.SDATA.LabNum] = LabNumTextBox.Text;
             td.Sdata[(int)TestData.SDATA.weTechInit] = TechTextBox.Text;
@@ -235,11 +235,11 @@ namespace DordeVan
         void CalcMoisture()
         {
             Utils u = new Utils();
-            // Moisture is the loss on drying relative to the wet net mass. A 500 g container, 2500
-            // g initial and 2470 g final give (2000 - 1970) / 2000 * 100 = 1.50 %.
+            // Moisture is the loss on drying relative to the dry net mass. A 500 g container, 2500
+            // g initial and 2470 g final give (2000 - 1970) / 1970 * 100 = 1.52 %.
             decimal pdif = (decimal)(td.Fdata[(int)T329FDATA.Mp0] - td.Fdata[(int)T329FDATA.ConMass]);
             decimal ndif = (decimal)(td.Fdata[(int)T329FDATA.FinalMass] - td.Fdata[(int)T329FDATA.ConMass]);
-            pdif = CalCPercent(pdif, ndif);
+            pdif = ndif != 0 ? (pdif - ndif) / ndif * 100 : 0;
             td.Fdata[(int)T329FDATA.MOISTURE] = (float)pdif;
             TextBoxMassMoist.Text = u.Rf(pdif, 2);
         }
