@@ -56,6 +56,8 @@ namespace DordeVan
             BtnNext.Content = "Next";
             ButtonSkipToEnd.Visibility = Visibility.Collapsed;
             BtnZeroScaleFinal.Visibility = Visibility.Collapsed;
+            // A new test starts on the bowl-in-water procedure.
+            RadioButtonBowlWater.IsChecked = true;
         }
 
         /// <summary>
@@ -190,8 +192,8 @@ namespace DordeVan
                     float x = td.Fdata[3];
                     float y = td.Fdata[4];
                     TextBoxMassAD1.Text = LoadValue(td.Fdata[2]);
-                    TextBoxMassAD2.Text = LoadValue(td.Fdata[3]);
-                    TextBoxMassAD3.Text = LoadValue(td.Fdata[4]);
+                    TextBoxMassAD2.Text = LoadValue(x);
+                    TextBoxMassAD3.Text = LoadValue(y);
                     x = td.Fdata[6];
                     y = td.Fdata[7];
                     // A saved test may hold only the E average. When either reading is missing,
@@ -274,8 +276,8 @@ namespace DordeVan
             td.Sdata[8] = SourceTextBox.Text;
             td.Sdata[4] = SampleSizeTextBox.Text;
             td.Sdata[10] = SampledByTextBox.Text;
-            // Flask is the fallback when neither bowl radio is checked, so Sdata[3] always holds
-            // one of the three names LoadMasses and CalcAll switch on.
+            // One procedure radio is always checked, so Sdata[3] always holds one of the three
+            // names LoadMasses and CalcAll switch on.
             if (RadioButtonBowlAir.IsChecked.GetValueOrDefault())
                 td.Sdata[3] = "Bowl in Air";
             else if (RadioButtonBowlWater.IsChecked.GetValueOrDefault())

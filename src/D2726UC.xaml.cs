@@ -252,11 +252,11 @@ namespace DordeVan
             Utils u = new();
             // GetPage1Data runs as an argument, so the page-1 fields are copied into td before
             // SaveTestData receives it.
-            u.SaveTestData(ref td, GetPage1Data());
             if (RadioButtonMoist.IsChecked == true)
                 td.Sdata[3] = "Specimens Contain Moisture";
             else
                 td.Sdata[3] = "Thoroughly Dry Specimens";
+            u.SaveTestData(ref td, GetPage1Data());
 
             // The changed flag counts edits only since the last save.
             changed = false;
@@ -624,14 +624,16 @@ namespace DordeVan
                     CustomerInfoTextBox.Focus();
                     break;
 
-                case "BM":
+                case "BM1":
+                case "BM2":
                     if (RadioButtonMoist.IsChecked == true)
                         TextBoxMassC1.Focus();
                     else
                         TextBoxMassC2.Focus();
                     break;
 
-                case "CM":
+                case "CM1":
+                case "CM2":
                     if (RadioButtonMoist.IsChecked == true)
                         TextBoxMassB1.Focus();
                     else

@@ -174,7 +174,7 @@ namespace DordeVan
                 // TargetsLimits fills td.Fdata[306..320] for this mix type by reference, so it
                 // must run before those slots are read below. It overwrites whatever an earlier
                 // test left there.
-                u.TargetsLimits(qaqcTest.TestMixType, ref td.Fdata);
+                u.TargetsLimits(u.CorrectType(qaqcTest.TestMixType), ref td.Fdata);
                 jmf_values[6] = td.Fdata[306];
                 // Slot 9 holds VFA and slot 8 holds P/Pbe, although the grid shows VFA before
                 // P/Pbe. The XAML bindings and ValidateValues use this same order. Here VFA is
@@ -293,7 +293,7 @@ namespace DordeVan
 
         /// <summary>
         /// Copies the Project page into td. Returns true once any project field or the customer has
-        /// changed; changed is never cleared in this class.
+        /// changed since the last save.
         /// </summary>
         private bool GetPage1Data()
         {
@@ -326,6 +326,9 @@ namespace DordeVan
 
         public void SaveData()
         {
+            u.SaveTestData(ref td, GetPage1Data());
+            changed = false;
+            ProjNameTextBox.Text = td.Sdata[2].ToString();
         }
 
         public bool CheckFinished()

@@ -145,7 +145,7 @@ namespace DordeVan {
 		/// </summary>
 		void T308Mf() {
 			LblIgnitionWarn.Content = "";
-			if (td.Fdata[83] == 0 || td.Fdata[80] < 0) {
+			if (td.Fdata[83] == 0 || td.Fdata[80] == 0) {
 				SetText(TextBoxMfF, "");
 				td.Fdata[58] = -1;
 			} else {
@@ -218,15 +218,15 @@ namespace DordeVan {
 			RadioButtonIndividual.Checked -= new RoutedEventHandler(this.RadioButtonIndividual_Checked);
 			DordeVan.Properties.Settings1.Default.IsCumulative = b;
 			DordeVan.Properties.Settings1.Default.Save();
-			// Idata[4] keeps the mode in the record. While Idata is null only the setting is
-			// saved.
+			// Idata[isCumulative] keeps the mode in the record. While Idata is null only the
+			// setting is saved.
 			if (td.Idata != null) {
 				RadioButtonCumulative.IsChecked = b;
 				RadioButtonIndividual.IsChecked = !b;
 				if (b) {
-					td.Idata[4] = (byte)1;
+					td.Idata[(int)QAQCIDATA.isCumulative] = (byte)1;
 				} else {
-					td.Idata[4] = (byte)0;
+					td.Idata[(int)QAQCIDATA.isCumulative] = (byte)0;
 				}
 				int n = gridRes.Children.Count;
 				// The last six boxes are the total row, which cumulative mode takes out of the
@@ -430,7 +430,7 @@ namespace DordeVan {
 				Check = (td.Fdata[91] == 0) ? 0 : ((decimal)td.Fdata[91] - TotMass[TotMass.Length - 1]) / (decimal)td.Fdata[91] * 100;
 				Check = Math.Round(Check, 2, MidpointRounding.AwayFromZero);
 				if ((Math.Abs(Check) > 0.2m)) {
-					Warn2.Content = "Check Sum of " + Check.ToString("0.###") + "% Fails! Must be <= 0.1%";
+					Warn2.Content = "Check Sum of " + Check.ToString("0.###") + "% Fails! Must be <= 0.2%";
 				} else {
 					Warn2.Content = "Check Sum of " + Check.ToString("0.###") + "% PASSES.";
 					Warn2.Foreground = System.Windows.Media.Brushes.Black;
@@ -696,9 +696,9 @@ namespace DordeVan {
 			float fhg = t.Fdata[10];
 			// The stored values are t.Fdata[0], t.Fdata[1] + t.Fdata[8], and t.Fdata[5] +
 			// t.Fdata[1] / t.Fdata[10], with 0 for the last when t.Fdata[10] is 0.
-			float xgn = td.Fdata[64 + i] = faw;//test_0 -> a,b,c, or d for 166 or 331
-			float ygn = td.Fdata[65 + i] = fbw + fcw;//test_1+test_8
-			float zgn = td.Fdata[66 + i] = fhg == 0 ? 0 : fda + (fbw / fhg);//test_5 + test_1/test_10
+			float xgn = faw;//test_0 -> a,b,c, or d for 166 or 331
+			float ygn = fbw + fcw;//test_1+test_8
+			float zgn = fhg == 0 ? 0 : fda + (fbw / fhg);//test_5 + test_1/test_10
 			i *= 6;
 			td.Fdata[64 + i] = xgn;
 			td.Fdata[65 + i] = ygn;
@@ -932,7 +932,6 @@ namespace DordeVan {
 		/// </summary>
 		bool GetPage1Data() {
 			td.Sdata[0] = CompanyInfoTextBox.Text;
-			td.Sdata[9] = ProjNumTextBox.Text;
 			td.Sdata[1] = TechTextBox.Text;
 			if (!td.customer.Sdata[0].Equals(CustomerInfoTextBox.Text)) {
 				changed = true;
@@ -1155,9 +1154,12 @@ namespace DordeVan {
 					float.TryParse(s2.Trim(), out f);
 					switch (s) {
 						case "LN":
+							// A new project name or number re-paths the file on the next save.
+							changed |= !td.Sdata[2].Equals(s2);
 							td.Sdata[2] = s2;
 							break;
 						case "PI":
+							changed |= !td.Sdata[9].Equals(s2);
 							td.Sdata[9] = s2;
 							break;
 						case "TK":
@@ -1900,7 +1902,6 @@ namespace DordeVan {
 			i++;
 			GridRowTotal = new RowDefinition();
 			this.GridRowTotal.Name = "GridRowTotal";
-			this.gridRes.RowDefinitions.Add(GridRowTotal);
 			GetTextBox("Total", i, 0, GridResWidths, Visibility.Visible); // Total.
 			GetTextBox(u.Rfb(TotMass[TotMass.Length - 1],1), i, 1, GridResWidths, Visibility.Visible); // total t.
 			GetTextBox(u.Rfb(PerRet[TotMass.Length - 1],1), i, 2, GridResWidths, Visibility.Hidden); // %Ret
@@ -2199,6 +2200,7 @@ namespace DordeVan {
 			GridLoaded = true;
 			gridRes.Children.Clear();
 			gridRes.ColumnDefinitions.Clear();
+			gridRes.RowDefinitions.Clear();
 			Double[] GridResWidths = { 104, 110, 85, 60, 79, 70, 50, 57 };
 			for (int i = 0; i < GridResWidths.Length; i++) {
 				ColumnDefinition n = new ColumnDefinition();
@@ -2206,10 +2208,12 @@ namespace DordeVan {
 				gridRes.ColumnDefinitions.Add(n);
 			}
 			RowDefinition row;
-			for (int i = 0; i < u.Svmm.Length + 2; i++) {
+			for (int i = 0; i < u.Svmm.Length + 1; i++) {
 				row = new RowDefinition();
 				gridRes.RowDefinitions.Add(row);
 			}
+			// The sieve rows and the pan row come first, so the total row is the last.
+			gridRes.RowDefinitions.Add(GridRowTotal);
 			for (int i = 0; i < gridBoxes.Count; i++) {
 				gridRes.Children.Add(gridBoxes[i]);
 			}

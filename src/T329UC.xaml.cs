@@ -67,7 +67,7 @@ namespace DordeVan
             TechTextBox.Text = td.Sdata[(int)TestData.SDATA.weTechInit];
             TxBxPanId.Text = td.Sdata[(int)TestData.SDATA.AdditionalColumnHeading];
 
-            if (TabControlT329Test.SelectedIndex < TabControlT329Test.Items.Count)
+            if (td.Idata[(int)T329IDATA.TabIndx] < TabControlT329Test.Items.Count)
             {
                 TabControlT329Test.SelectedIndex = td.Idata[(int)T329IDATA.TabIndx];
             }
@@ -107,7 +107,6 @@ namespace DordeVan
             // Mp0 + numCycles is the last accepted reading; the slot after it holds the reading
             // for the interval in progress.
             int i = 2 + td.Idata[(int)T329IDATA.numCycles];
-            if (td.Idata[(int)T329IDATA.numCycles] > 0) { AddLi("30", i + 1); }
             TextBoxMassI2.Text = td.Fdata[i].ToString();
             TextBoxMassC.Text = td.Fdata[i + 1].ToString();
             // Rerunning DryMassChanged rebuilds the interval list if it is empty and restores the
@@ -283,7 +282,7 @@ namespace DordeVan
             AddLi("90", 2);
 
             if (td.Idata[(int)T329IDATA.numCycles] > 49) { td.Idata[(int)T329IDATA.numCycles] = 49; }
-            for (int i = 1; i < (int)td.Idata[(int)T329IDATA.numCycles]; i++)
+            for (int i = 1; i <= (int)td.Idata[(int)T329IDATA.numCycles]; i++)
             {
                 AddLi("30", (int)T329FDATA.Mp0 + i);
             }
@@ -593,14 +592,17 @@ namespace DordeVan
             int i;
             // With nothing selected, the title selected or the first interval selected, drying
             // restarts from the 90-minute interval. Mp0, the initial mass, is kept because
-            // clearing starts at Mp1.
+            // clearing starts at Mp1. Item s is the reading in Mp0 + s.
             if (IntervalListBox.SelectedIndex < 2)
             {
                 td.Idata[(int)T329IDATA.numCycles] = 0;
                 i = (int)T329FDATA.Mp1;
             }
             else
-                i = IntervalListBox.SelectedIndex - 3;
+            {
+                i = (int)T329FDATA.Mp0 + IntervalListBox.SelectedIndex;
+                td.Idata[(int)T329IDATA.numCycles] = IntervalListBox.SelectedIndex - 1;
+            }
             for (int j = i; j <= (int)T329FDATA.Mp50; j++)
                 td.Fdata[j] = 0;
             CalcInitialMass();

@@ -65,7 +65,7 @@ namespace DordeVan
                 }
                 // Rows sit 27 apart (17 + 10), so row 3 has its top at 81.
                 h = c.Height + 10;
-                TstCanvas.Height = h * i;
+                TstCanvas.Height = h * (i + 1);
                 Canvas.SetLeft(c, 5);
                 Canvas.SetTop(c, h * i);
                 TstCanvas.Children.Add(c);
