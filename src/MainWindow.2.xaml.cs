@@ -356,7 +356,7 @@ namespace DordeVan
         }
         public async Task ZeroScale()
         {
-            float f = await WriteGetWeightBLE(ComboBoxScaleTest.Text, true, false);
+            float f = await WriteGetWeightBLE(ComboBoxScales.Text, true, false);
             await FlashScale(f);
         }
         String GetVersionString(List<int> li)
@@ -429,7 +429,7 @@ namespace DordeVan
                 {
                     List<int> tmp;
                     GetNumbers(filename, out tmp);
-                    WhichVersionGreatest(ref FwFileVer, tmp);
+                    if (WhichVersionGreatest(ref FwFileVer, tmp))
                         BinPath = f;
                 }
             }

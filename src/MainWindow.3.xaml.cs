@@ -191,12 +191,11 @@ namespace DordeVan
 
             n = ComboBoxScaleTest.Text;
             FIRMWAREUPDATE fu = (FIRMWAREUPDATE)e.UserState;
-            // Reports for any scale other than the one now selected in ComboBoxScaleTest are
-            // dropped, comparing names without regard to case.
-            if (n.ToLower() != fu.scale.ToLower())
-                return;
-
-            SetProgressBar(fu);
+            // Only the scale now selected in ComboBoxScaleTest has its progress shown, comparing
+            // names without regard to case; the end of an update is handled for every scale.
+            bool shown = n.ToLower() == fu.scale.ToLower();
+            if (shown)
+                SetProgressBar(fu);
 
             ProgStr = fu.scale + ": " + fu.ProgStr;
             // ProgressPercentage carries a status, not a percentage: 0 keeps the update running,
@@ -224,7 +223,8 @@ namespace DordeVan
                     }
             }
 
-            LblFirmwareStatus.Content = ProgStr;
+            if (shown)
+                LblFirmwareStatus.Content = ProgStr;
         }
 
         void DispatchProgress(string s, FIRMWAREUPDATE fu, int status)

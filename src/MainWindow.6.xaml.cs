@@ -15,8 +15,8 @@ namespace DordeVan
         /// ABCD characteristics, writes 0 to DAEF to start, streams the image to ABCD, compares
         /// FEED's checksum with the local byte sum, then writes 1 to DAEF to apply. Each failure
         /// ends in AbortUpdateAsync with a code: 1 device, 2 services, 3 service, 4 to 6
-        /// characteristics, 7 start, 8 checksum read, 9 checksum mismatch, 10 packet write, 9999
-        /// exception.
+        /// characteristics, 7 start, 8 checksum read, 9 checksum mismatch, 10 packet write, 11 no
+        /// DAEF to apply with, 9999 exception.
         /// </summary>
         private async void BackgroundWorker_DoWork(object? sender, System.ComponentModel.DoWorkEventArgs e) {
             // Without a FIRMWAREUPDATE argument nothing is reported and no update starts.
@@ -207,7 +207,7 @@ namespace DordeVan
                                                                         // BT Module should reboot itself
                                                                         DispatchProgress("Firmware Update Complete!\n\n" + errMsg, fup, 99);
                                                                     } else {
-                                                                        DispatchProgress("ERROR! DAEF=NULL!\n\n" + errMsg, fup, 99);
+                                                                        DispatchProgress("ERROR! DAEF=NULL!\n\n" + errMsg, fup, 11);
                                                                     }
                                                                 } catch {
                                                                     // An exception from the apply write is reported as

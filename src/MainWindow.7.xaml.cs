@@ -112,6 +112,7 @@ namespace DordeVan
                         bleIds.Add(Id);
                         await Application.Current.Dispatcher.BeginInvoke(() =>
                         {
+                           ComboBoxAdd(devName2);
                         });
                      }
                   }

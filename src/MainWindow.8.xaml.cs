@@ -181,11 +181,12 @@ namespace DordeVan
                             (bool ret, byte[] data) = await ReadCharacteristic(weight);
 
                             // 0x7FFFFFFF in the weight characteristic means the scale gave no
-                            // answer. Only then does zeroing set mass, to 0.
+                            // answer, and mass keeps the no-reading mark. A good zero gives 0.
                             if (ret && BitConverter.ToUInt32(data) == 0x7FFFFFFF) {
-                              mass = 0.0f;
                               this.Status = "!!! No Response from the Scale !!!";
                               System.Windows.MessageBox.Show("No Response from the Scale when 'Zeroing'", "Scale Error!");
+                            } else if (ret) {
+                              mass = 0.0f;
                             }
                           }
 

@@ -37,9 +37,9 @@ namespace DordeVan
 		Guid readMassGuidFEED;         // need to start, stop & wait for scale reads
 		Guid writeCommandGuidDAEF;     // need to send a zero command
 		Guid scaleTypeGuidA3BE;        // read from scale type characteristic
-		Guid TbLinkS_Sn_BleIdGuidABCD; // Set S/N
+		Guid TbLinkS_Sn_BleIdGuidABCD; // Set BLEID
 		Guid supportedScalesGuid0123;  // need to read to determine I2's I.D.
-		Guid TbLinkS_IdGuidCOFE;       // Set BLEID
+		Guid TbLinkS_IdGuidCOFE;       // Set S/N
 
 		List<TEST_STRUCT> TestList = new();
 		List<FIRMWAREUPDATE> FirmUpdate = new();
@@ -57,8 +57,8 @@ namespace DordeVan
 		{
 			get => ComboBoxScaleType.SelectedIndex;
 			// The setter is marshalled to the UI thread so it can be called from Bluetooth
-			// callbacks. Any value larger than the item count falls back to the first scale type.
-			set => Dispatcher.Invoke(new Action(() => { ComboBoxScaleType.SelectedIndex = value > ComboBoxScaleType.Items.Count ? 0 : value; }));
+			// callbacks. Any value past the last item falls back to the first scale type.
+			set => Dispatcher.Invoke(new Action(() => { ComboBoxScaleType.SelectedIndex = value >= ComboBoxScaleType.Items.Count ? 0 : value; }));
 		}
 		internal bool BtnIsEnabled
 		{
@@ -179,8 +179,8 @@ namespace DordeVan
 
             CoInfoTextBox.Text = Settings1.Default.CoInfo;
 
-			GetBinPath();
 			GetScaleList();
+			GetBinPath();
 
 			ComboBoxScaleTest.SelectionChanged += new SelectionChangedEventHandler(ComboBoxScaleTest_SelectionChanged);
 			ComboBoxTests.SelectionChanged += new SelectionChangedEventHandler(ComboBoxTests_SelectionChanged);
