@@ -611,6 +611,7 @@ namespace DordeVan
                                     if ((await DownloadFile(path, 271214)).Length == 0)
                                     {
                                         BinPath = path;
+                                        FwFileVer = li;
                                         if (message.Length > 0)
                                         {
                                             message += "\r\n\r\n";

@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using DordeVan;
+using DordeVan.Properties;
+using DordeVan.Stubs;
+using Xunit;
+
+namespace DordeVan.Tests;
+
+public class ServiceTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "DordeVanService", Guid.NewGuid().ToString("N"));
+    readonly HttpListener listener;
+    static readonly byte[] Rgs = { (byte)'R', (byte)'G', (byte)'S', 0 };
+
+    public ServiceTests()
+    {
+        Directory.CreateDirectory(folder);
+        TcpListener free = new(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        listener = UpdateService.Start(port, folder);
+        Settings1.Default.ServiceUrl = "http://127.0.0.1:" + port + "/LeakTestWs.asmx";
+    }
+
+    public void Dispose() => listener.Close();
+
+    Task<string> AskVersions() => new WismgWebService().UploadByteArrayAsync(Rgs, 271213, "YOUR_SERVICE_KEY", "EMMA APPLICATION");
+
+    [Fact]
+    public async Task VersionQueryAndDownloadsServeTheNewestFiles()
+    {
+        File.WriteAllText(Path.Combine(folder, "I2 EMMA Setup 1.9.0.msi"), new string('a', 200));
+        File.WriteAllText(Path.Combine(folder, "I2 EMMA Setup 1.10.2.msi"), new string('b', 200));
+        File.WriteAllText(Path.Combine(folder, "link_s_3_9.bin"), new string('c', 200));
+        File.WriteAllText(Path.Combine(folder, "link_s_3_12.bin"), new string('d', 200));
+
+        Assert.Equal("I2 EMMA Setup 1.10.2.msi\tlink_s_3_12.bin", await AskVersions());
+        WismgWebService client = new();
+        Assert.Equal(new string('b', 200), Encoding.UTF8.GetString(await client.GetMsiAsync(Rgs, 271212, "YOUR_SERVICE_KEY", "EMMA APPLICATION")));
+        Assert.Equal(new string('d', 200), Encoding.UTF8.GetString(await client.GetMsiAsync(Rgs, 271214, "YOUR_SERVICE_KEY", "EMMA APPLICATION")));
+    }
+
+    [Fact]
+    public async Task WithNoFirmwareTheReplyNamesNone()
+    {
+        File.WriteAllText(Path.Combine(folder, "I2 EMMA Setup 1.0.1.msi"), "x");
+
+        string[] fn = (await AskVersions()).Split('\t');
+        Assert.Equal("I2 EMMA Setup 1.0.1.msi", fn[0]);
+        Assert.False(fn[1].StartsWith("link_s_"));
+    }
+
+    [Fact]
+    public void StoredPasswordRoundTripsAndForeignTextComesBack()
+    {
+        CompUncomp cu = new();
+        string stored = cu.en("secret pass");
+        Assert.NotEqual("secret pass", stored);
+        Assert.Equal("secret pass", cu.de(stored));
+        Assert.Equal("", cu.de(""));
+        Assert.Equal("YOUR_SERVICE_KEY", cu.de("YOUR_SERVICE_KEY"));
+        Assert.Equal(Rgs, cu.decryptByteArray(cu.en(Rgs)));
+    }
+
+    [Fact]
+    public void UzipGivesBackWhatWasZipped()
+    {
+        MemoryStream ms = new();
+        using (ZipArchive zip = new(ms, ZipArchiveMode.Create, true))
+        using (Stream entry = zip.CreateEntry("list").Open())
+            entry.Write(Encoding.UTF8.GetBytes("Project A\tOne\nProject B\tTwo"));
+
+        Assert.Equal("Project A\tOne\nProject B\tTwo", Encoding.UTF8.GetString(new CompUncomp().Uzip(ms.ToArray())));
+    }
+}
