@@ -19,7 +19,6 @@ namespace DordeVan {
     public class I2LeakTest2Request {
         [MessageBodyMember(Name = "I2LeakTest2", Namespace = "http://tempuri.org/", Order = 0)]
         public I2LeakTest2RequestBody Body;
-        public I2LeakTest2Request() { }
         public I2LeakTest2Request(I2LeakTest2RequestBody Body) { this.Body = Body; }
     }
 
@@ -29,7 +28,6 @@ namespace DordeVan {
         public string s;
         [DataMember(EmitDefaultValue = false, Order = 1)]
         public byte[] ba;
-        public I2LeakTest2RequestBody() { }
         public I2LeakTest2RequestBody(string s, byte[] ba) { this.s = s; this.ba = ba; }
     }
 
@@ -49,7 +47,6 @@ namespace DordeVan {
     public class I2LeakTest3Request {
         [MessageBodyMember(Name = "I2LeakTest3", Namespace = "http://tempuri.org/", Order = 0)]
         public I2LeakTest3RequestBody Body;
-        public I2LeakTest3Request() { }
         public I2LeakTest3Request(I2LeakTest3RequestBody Body) { this.Body = Body; }
     }
 
@@ -57,7 +54,6 @@ namespace DordeVan {
     public class I2LeakTest3RequestBody {
         [DataMember(EmitDefaultValue = false, Order = 0)]
         public string s;
-        public I2LeakTest3RequestBody() { }
         public I2LeakTest3RequestBody(string s) { this.s = s; }
     }
 
