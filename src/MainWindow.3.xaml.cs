@@ -899,14 +899,16 @@ namespace DordeVan
                 if (Refs[indx].Length > 0)
                 {
                     List<string> deeper;
+                    int count = tds.Count;
 
                     GetTestData(Refs[indx], ref tds, out deeper);
-                    // Uses the entry GetTestData left last in tds; "Referenced by" gets the first
-                    // word of s.
-                    s = GetRefProjString(tds[tds.Count - 1], s.Split(' ')[0]);
-                    if (s != null)
+                    // A reference that added no test is skipped. Otherwise the entry GetTestData
+                    // left last in tds is used; "Referenced by" gets the first word of s.
+                    if (tds.Count == count) continue;
+                    string r = GetRefProjString(tds[tds.Count - 1], s.Split(' ')[0]);
+                    if (r != null)
                     {
-                        ls.Add(s);
+                        ls.Add(r);
                         if (deeper.Count > 0)
                         {
                             GetReferencedTests(ls[ls.Count - 1], ref ls, ref tds, deeper);

@@ -135,6 +135,7 @@ public partial class MainWindow : Window
                 else { savePath = savePath ?? "";}
 
                 filename = Path.GetFileName(savePath);
+                savePath = Path.GetDirectoryName(savePath);
             }
             else
             {

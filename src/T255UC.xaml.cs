@@ -809,19 +809,18 @@ namespace DordeVan
 
         private void BtnRepeatTest_Click(object sender, RoutedEventArgs e)
         {
-            // Saves the current test before the readings are zeroed and handed to RepeatTest.
+            // Saves the current test; a copy's readings are zeroed and handed to RepeatTest.
             SaveData();
-            td.Idata[(int)T255IDATA.unid] = 0;
-            td.Fdata[(int)T255FDATA.FinalMass] = 0;
-            IntervalListBox.SelectedIndex = -1;
-            WarnBorder.Visibility = BtnContinue.Visibility = GridFinal.Visibility = Visibility.Collapsed;
-            TextBoxPerDif.Text = TextBoxMassC.Text = "";
-            td.Idata[(int)T255IDATA.numCycles] = 0;
+            TestData t = td;
+            t.Fdata = (float[])td.Fdata.Clone(); t.Idata = (int[])td.Idata.Clone();
+            t.Idata[(int)T255IDATA.unid] = 0;
+            t.Fdata[(int)T255FDATA.FinalMass] = 0;
+            t.Idata[(int)T255IDATA.numCycles] = 0;
             for (int i = 0; i <= (int)T255FDATA.end; i++)
             {
-                td.Fdata[i] = 0;
+                t.Fdata[i] = 0;
             }
-            mw.RepeatTest(this, td);//create and assign a new test datas copy
+            mw.RepeatTest(this, t);//create and assign a new test datas copy
         }
 
         private void BtnContinue_Click(object sender, RoutedEventArgs e)

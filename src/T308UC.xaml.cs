@@ -1039,15 +1039,17 @@ namespace DordeVan
 		{
 			CalcAll();
 			SaveData();
-			td.Idata[0] = 0;
-			td.Fdata[(int) TFDATA308.BaSa1] = 0;
-			td.Fdata[(int) TFDATA308.BaSa2] = 0;
-			td.Fdata[(int) TFDATA308.BaSa3] = 0;
-			td.Fdata[(int) TFDATA308.BinderContent] = 0;
-			td.Fdata[(int) TFDATA308.AdjBinderContent] = 0;
-			td.Fdata[(int) TFDATA308.FinalMass] = 0;
-			td.Fdata[(int) TFDATA308.InitialMass] = 0;
-			mw.RepeatTest(this, td);
+			TestData t = td;
+			t.Fdata = (float[])td.Fdata.Clone(); t.Idata = (int[])td.Idata.Clone();
+			t.Idata[0] = 0;
+			t.Fdata[(int) TFDATA308.BaSa1] = 0;
+			t.Fdata[(int) TFDATA308.BaSa2] = 0;
+			t.Fdata[(int) TFDATA308.BaSa3] = 0;
+			t.Fdata[(int) TFDATA308.BinderContent] = 0;
+			t.Fdata[(int) TFDATA308.AdjBinderContent] = 0;
+			t.Fdata[(int) TFDATA308.FinalMass] = 0;
+			t.Fdata[(int) TFDATA308.InitialMass] = 0;
+			mw.RepeatTest(this, t);
 		}
 
 		private void BtnCalcContent_Click(object sender, RoutedEventArgs e)

@@ -891,19 +891,18 @@ namespace DordeVan
         #endregion
         private void BtnRepeatTest_Click(object sender, RoutedEventArgs e)
         {
-            // Current entries are saved before every Fdata slot, including container mass and
-            // temperature, is zeroed for the repeated test.
+            // Current entries are saved before every Fdata slot of a copy, including container
+            // mass and temperature, is zeroed for the repeated test.
             SaveData();
-            td.Idata[(int)T329IDATA.unid] = 0;
-            td.Fdata[(int)T329FDATA.FinalMass] = 0;
-            IntervalListBox.SelectedIndex = -1;
-            GridFinal.Visibility = WarnBorder.Visibility = BtnContinue.Visibility = Visibility.Collapsed;
-            TextBoxPerDif.Text = TextBoxMassC.Text = "";
-            td.Idata[(int)T329IDATA.numCycles] = 0;
+            TestData t = td;
+            t.Fdata = (float[])td.Fdata.Clone(); t.Idata = (int[])td.Idata.Clone();
+            t.Idata[(int)T329IDATA.unid] = 0;
+            t.Fdata[(int)T329FDATA.FinalMass] = 0;
+            t.Idata[(int)T329IDATA.numCycles] = 0;
             for (int i = 0; i <= (int)T329FDATA.end; i++)
-                td.Fdata[i] = 0;
+                t.Fdata[i] = 0;
 
-            mw.RepeatTest(this, td);
+            mw.RepeatTest(this, t);
         }
 
         private void BtnContinue_Click(object sender, RoutedEventArgs e)

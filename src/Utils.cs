@@ -889,7 +889,7 @@ namespace DordeVan
         //read from test file 
         public TestData ParseFile(string[] fa, string path, ref TabControl tc, ref Button b, ref Button Skip)
         {
-            TestData td = new(0);
+            TestData td = new(GetTestTypeFromString(fa[0].Split('\t')[1], out _));
             for (int i = 1; i < fa.Length; i++)
             {
                 string[] ssa = fa[i].Split('\t');
@@ -1623,10 +1623,10 @@ namespace DordeVan
                     ending = "(1)";
                 }
                 newPath = Path.Combine(dPath, test + ' ' + ending + ".xml");
-                // " (2)", " (3)" and so on are added until a free name is found.
+                // " (2)", " (3)" and so on are added until a free name, or the test's own, is found.
                 if (CheckForDuplicates)
                 {
-                    while (File.Exists(newPath))
+                    while (File.Exists(newPath) && !newPath.Equals(testPath))
                     {
                         count++;
                         if (id.Length == 0)

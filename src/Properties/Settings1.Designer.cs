@@ -167,7 +167,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 166 Bulk Specific Gravity (Gmb) of Compacted Asphalt Mixtures Using Saturated Surface-Dry Specimens (Method A)")]
+        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 166 Bulk Specific Gravity (Gmb) of Compacted Asphalt Mixtures")]
         public string AashtoT166D {
             get {
                 return ((string)(this["AashtoT166D"]));
@@ -178,7 +178,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 209 Theoretical Maximum Specific Gravity (Gmm) and Density of Asphalt Mixtures")]
+        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 209 Theoretical Maximum Specific Gravity (Gmm) and Density")]
         public string AashtoT209D {
             get {
                 return ((string)(this["AashtoT209D"]));
@@ -211,7 +211,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 308 Determining the Asphalt Binder Content of Asphalt Mixtures by the Ignition Method")]
+        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 308 Asphalt Binder Content by the Ignition Method")]
         public string AashtoT308D {
             get {
                 return ((string)(this["AashtoT308D"]));
@@ -233,7 +233,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 331 Bulk Specific Gravity (Gmb) and Density of Compacted Asphalt Mixtures Using Automatic Vacuum Sealing Method")]
+        [global::System.Configuration.DefaultSettingValueAttribute("AASHTO T 331 Bulk Specific Gravity (Gmb) Using Automatic Vacuum Sealing")]
         public string AashtoT331D {
             get {
                 return ((string)(this["AashtoT331D"]));

@@ -85,4 +85,11 @@ public class TestFileTests
         Assert.True(u.CheckCRC(new[] { "a", "bc", "CRC=\tCADBBE3D" }));
         Assert.False(u.CheckCRC(new[] { "b", "bc", "CRC=\tCADBBE3D" }));
     }
+
+    [Fact]
+    public void AFreshInstallGetsThePlaceholderLogo()
+    {
+        // GetLogoPath writes these bytes as CoLogo.jpg (its CreateDirectory names WPF, so it cannot run here).
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, Resources.Logo[..2]);
+    }
 }
