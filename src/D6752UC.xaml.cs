@@ -47,7 +47,8 @@ namespace DordeVan
             // Each assignment below fires the box's TextChanged handler, which parses the text
             // back into td. So stored masses come back rounded to one decimal (1200.46 becomes
             // 1200.5) and F to three. CalcAll also runs after each of these steps, with the data
-            // only partly loaded.
+            // only partly loaded; with "Enter F manually" that clears F, so the stored F is kept in f.
+            float f = td.Fdata[10];
             TabControlD6752Test.SelectedIndex = td.Idata[5];
             ComboBoxBags.SelectedIndex = td.Idata[4];
             CompanyInfoTextBox.Text = td.Sdata[0];
@@ -65,7 +66,7 @@ namespace DordeVan
             TextBoxMassB.Text = TextBoxMassBF.Text = td.Fdata[1].ToString("0.0");
             TextBoxMassC.Text = TextBoxMassCF.Text = td.Fdata[8].ToString("0.0");
             TextBoxMassE.Text = TextBoxMassEF.Text = td.Fdata[5].ToString("0.0");
-            TextBoxMassFF.Text = td.Fdata[10].ToString("0.###");
+            TextBoxMassFF.Text = f.ToString("0.###");
             TextBoxSumMassAB.Text = (td.Fdata[1] + td.Fdata[0]).ToString("0.0");
             TechTextBox.Text = td.Sdata[1];
             // A failed calculation stored -1, shown here as 0.

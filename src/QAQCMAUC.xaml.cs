@@ -287,6 +287,11 @@ namespace DordeVan
             TxBxQcSampleNumber.Text = td.Sdata[6];
             TxBxMixtype.Text = td.Sdata[7];
             TxBxJMFNumber.Text = td.Sdata[8];
+            // The loaded QA/QC worksheets' paths follow the slots in use, from Sdata[12].
+            for (int i = 0; i < MAX_TESTS && td.Sdata[12 + i].Length > 0; i++)
+                ParseQAQC(td.Sdata[12 + i]);
+            if (ListView1.Items.Count > 0 && ListView1.SelectedIndex < 0)
+                ListView1.SelectedIndex = 0;
             AddTextChange();
             return td.Sdata[0];
         }
@@ -298,7 +303,6 @@ namespace DordeVan
         private bool GetPage1Data()
         {
             td.Sdata[0] = CompanyInfoTextBox.Text;
-            td.Sdata[9] = ProjNumTextBox.Text;
             td.Sdata[1] = TechTextBox.Text;
             if (!td.customer.Sdata[0].Equals(CustomerInfoTextBox.Text))
             {
@@ -326,6 +330,8 @@ namespace DordeVan
 
         public void SaveData()
         {
+            for (int i = 0; i < MAX_TESTS; i++)
+                td.Sdata[12 + i] = i < selQcs.QAQCTests.Count ? selQcs.QAQCTests[i].TestFilePath : "";
             u.SaveTestData(ref td, GetPage1Data());
             changed = false;
             ProjNameTextBox.Text = td.Sdata[2].ToString();
@@ -568,9 +574,12 @@ namespace DordeVan
                 switch (tg)
                 {
                     case "LN":
+                        // A new project name or number re-paths the file on the next save.
+                        changed |= !td.Sdata[2].Equals(v);
                         td.Sdata[2] = v;
                         break;
                     case "PI":
+                        changed |= !td.Sdata[9].Equals(v);
                         td.Sdata[9] = v;
                         break;
                     case "TK":
@@ -1071,9 +1080,12 @@ namespace DordeVan
         private void BtnRepeatTest_Click(object sender, RoutedEventArgs e)
         {
             SaveData();
-            // A repeat starts from a blank test of the same type that carries only the customer
-            // text.
+            // A repeat starts from a blank test of the same type, prepared as the constructor
+            // prepares its own (keeping the company and technician it shows), that carries only
+            // the customer text.
             TestData tData = new(13);
+            for (int i = 2; i < 72; i++) tData.Sdata[i] = "";
+            for (int i = 0; i < 321; i++) tData.Fdata[i] = -1;
             tData.customer.Sdata[0] = td.customer.Sdata[0];
             mw.RepeatTest(this, tData);
         }

@@ -2138,11 +2138,14 @@ namespace DordeVan {
 			mw.CheckAll(this, 12, td.Sdata[11], td.Sdata[2]);
 		}
 		/// <summary>
-		/// The new record carries over only the customer.
+		/// The new record carries over only the customer. It is prepared as the constructor
+		/// prepares its own, keeping the company and technician that the constructor shows.
 		/// </summary>
 		private void BtnRepeatTest_Click(object sender, RoutedEventArgs e) {
 			SaveData();
 			TestData t = new TestData(12);
+			for (int i = 2; i < 72; i++) t.Sdata[i] = "";
+			for (int i = 4; i <= 33; i++) t.Fdata[i] = t.Fdata[i - 4 + 122] = -1;
 			t.customer.Sdata[0] = td.customer.Sdata[0];
 			mw.RepeatTest(this, t);
 		}

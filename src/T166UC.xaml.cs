@@ -29,6 +29,7 @@ namespace DordeVan
             this.LabNumTextBox.Text = DordeVan.Properties.Settings1.Default.LabNumber;
             this.CompanyInfoTextBox.Text = DordeVan.Properties.Settings1.Default.CoInfo;
             this.CustomerInfoTextBox.Text = DordeVan.Properties.Settings1.Default.PrevCustomer;
+            this.TechTextBox.Text = DordeVan.Properties.Settings1.Default.Tech;
             // The PDF button stays hidden until CalcAll finds all three masses positive.
             lblT166Warn1.Visibility = BtnCreatePdf.Visibility = Visibility.Hidden;
             SampleDatePicker.SelectedDate = DateTime.Now;

@@ -35,6 +35,7 @@ namespace DordeVan
             TabControlT209Test.SelectedIndex = 0;
             CompanyInfoTextBox.Text = DordeVan.Properties.Settings1.Default.CoInfo;
             CustomerInfoTextBox.Text = DordeVan.Properties.Settings1.Default.PrevCustomer;
+            TechTextBox.Text = DordeVan.Properties.Settings1.Default.Tech;
             LabNumTextBox.Text = DordeVan.Properties.Settings1.Default.LabNumber;
             // These stay hidden until CalcAll finds a B/C conflict or a valid result.
             lblT209Warn1.Visibility = BtnCreatePdf.Visibility = Visibility.Hidden;

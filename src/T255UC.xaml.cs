@@ -39,6 +39,7 @@ namespace DordeVan
             LabNumTextBox.Text = DordeVan.Properties.Settings1.Default.LabNumber;
             CompanyInfoTextBox.Text = DordeVan.Properties.Settings1.Default.CoInfo;
             CustomerInfoTextBox.Text = DordeVan.Properties.Settings1.Default.PrevCustomer;
+            TechTextBox.Text = DordeVan.Properties.Settings1.Default.Tech;
             BtnCreatePdf.Visibility = Visibility.Hidden;
             SampleDatePicker.SelectedDate = DateTime.Now;
             SampleDatePicker.CalendarClosed += SampleDatePicker_CalendarClosed;//must cloe and open to getthis evennt
@@ -151,7 +152,7 @@ namespace DordeVan
             SourceTextBox.Text = td.Sdata[BHNDATA.source];
             TechTextBox.Text = td.Sdata[BHNDATA.Tester];
             TxBxPanId.Text = td.Sdata[BHNDATA.PanId];
-            if (TabControlT255Test.SelectedIndex < TabControlT255Test.Items.Count)
+            if (td.Idata[(int)T255IDATA.TabIndx] < TabControlT255Test.Items.Count)
                 TabControlT255Test.SelectedIndex = td.Idata[(int)T255IDATA.TabIndx];
             else
             {
@@ -184,8 +185,6 @@ namespace DordeVan
             TextBoxMassB.Text = TextBoxMassBF.Text = td.Fdata[(int)T255FDATA.Mp0].ToString();
             TextBoxMassAF.Text = TextBoxMassA.Text = td.Fdata[(int)T255FDATA.ConMass].ToString();
             int ndx = 2 + td.Idata[(int)T255IDATA.numCycles];
-            if (td.Idata[(int)T255IDATA.numCycles] > 0)//if it has a Pd then show it on table
-                AddLi("30", ndx + 1);
             TextBoxMassI2.Text = td.Fdata[ndx].ToString();
             TextBoxMassC.Text = td.Fdata[ndx + 1].ToString();
             DryMassChanged(td.Fdata[ndx + 1]);
@@ -372,7 +371,7 @@ namespace DordeVan
             // Same cap as in NewReadingEntered, so every row index stays within Mp0 to Mp50.
             if (td.Idata[(int)T255IDATA.numCycles] > 49)
                 td.Idata[(int)T255IDATA.numCycles] = 49;
-            for (int i = 1; i < td.Idata[(int)T255IDATA.numCycles]; i++)
+            for (int i = 1; i <= td.Idata[(int)T255IDATA.numCycles]; i++)
             {
                 AddLi("30", i + 2);
             }
@@ -512,24 +511,26 @@ namespace DordeVan
 
         private void ClearAll()
         {
-            int flag;
+            int flag, selected = IntervalListBox.SelectedIndex;
             WarnBorder.Visibility = BtnContinue.Visibility = GridFinal.Visibility = Visibility.Collapsed;
             TextBoxPerDif.Text = TextBoxMassC.Text = "";
             // SelectedIndex is -1 with nothing selected, 0 for the title and 1 for the first row.
             // Any of these resets the whole table.
-            if (IntervalListBox.SelectedIndex < 2)//clear whole Table
+            if (selected < 2)//clear whole Table
             {
                 td.Idata[(int)T255IDATA.numCycles] = 0;
                 // For a full clear, starting at 3 keeps ConMass, SamTemp and Mp0 and zeroes Mp1
                 // through Mp50.
                 flag = 3;
             }
-            else//only clear selected and above.
+            else//only clear selected and above; item s is the reading in Mp0 + s.
             {
-                flag = IntervalListBox.SelectedIndex - 3;
+                flag = (int)T255FDATA.Mp0 + selected;
+                td.Idata[(int)T255IDATA.numCycles] = selected - 1;
             }
             for (int i = flag; i <= (int)T255FDATA.Mp50; i++)
                 td.Fdata[i] = 0;
+            TextBoxMassI2.Text = new Utils().Rf((decimal)td.Fdata[(int)T255FDATA.Mp0 + td.Idata[(int)T255IDATA.numCycles]], 1);
             CalcInitialMass();
         }
 

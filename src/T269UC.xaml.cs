@@ -58,8 +58,10 @@ public partial class T269UC : UserControl
 
         CompanyInfoTextBox.Text = Properties.Settings1.Default.CoInfo;
         CustomerInfoTextBox.Text = Properties.Settings1.Default.PrevCustomer;
+        TechTextBox.Text = Properties.Settings1.Default.Tech;
 
         BtnNext.Content = "Next";
+        ResultsListBox.SelectedIndex = 0;
     }
 
     // Fill the testData for use later
@@ -97,13 +99,8 @@ public partial class T269UC : UserControl
 
         //Start with processing data and tests
         for (var i = 0; i < 10; i++)
-        {
-            string tempStr;
-            tempStr = (i + 1).ToString() + ") S#: " + td.Sdata[42 + i].Trim() + ", %Voids: ";
-            tempStr += Rf(70 + i, 1) + ", %Compaction: " + Rf(80 + i, 1) + ", %Absorption: " + Rf(90 + i, 1);
-            ((ListBoxItem) ResultsListBox.Items[i]).Content = tempStr;
-            SaveData();
-        }
+            GetListString(i);
+        SaveData();
 
         ResultsListBox.SelectedIndex = 0;
         // Setting SelectedIndex to 0 raises no SelectionChanged when 0 is already selected, so the

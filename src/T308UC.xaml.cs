@@ -71,6 +71,7 @@ namespace DordeVan
 			LabNumTextBox.Text = Settings1.Default.LabNumber;
 			CompanyInfoTextBox.Text = Settings1.Default.CoInfo;
 			CustomerInfoTextBox.Text = Settings1.Default.PrevCustomer;
+			TechTextBox.Text = Settings1.Default.Tech;
 			BtnCreatePdf.Visibility = Visibility.Hidden;
 			SampleDatePicker.SelectedDate = System.DateTime.Now;
 			SampleDatePicker.CalendarClosed += SampleDatePicker_CalendarClosed;
@@ -326,7 +327,7 @@ namespace DordeVan
 
             if (td.Fdata[(int)TFDATA308.BaSa2] != 0 && td.Fdata[(int)TFDATA308.BaSa3] != 0)
             {
-                LabPerDif.Content = "Change = %" + (td.Fdata[(int)TFDATA308.BaSa2] - td.Fdata[(int)TFDATA308.BaSa3]).ToString("0.00");
+                LabPerDif.Content = "Change = %" + ((td.Fdata[(int)TFDATA308.BaSa2] - td.Fdata[(int)TFDATA308.BaSa3]) / (td.Fdata[(int)TFDATA308.BaSa2] - td.Fdata[(int)TFDATA308.BasketMass]) * 100).ToString("0.00");
             }
             else
             {
@@ -702,9 +703,9 @@ namespace DordeVan
                     ExternalScale1.Visibility = Visibility.Visible;
                     LblMf.Content = "• The final mass (Mf = Mbs3 - Mb) of the sample is";
                     BinderConTextBox.Style = TryFindResource("BluTxBxRdOnly30") as Style;
-                    // Method B clears the correction-in-oven flag and hides both correction
-                    // checkboxes.
-                    td.Idata[7] = 0;
+                    // Method B clears the correction-in-oven flag and both correction checkboxes,
+                    // and hides them.
+                    CalFactorInOven(0);
                     td.Sdata[(int)TSDATA.OvMet] = "Method 'B'";
                     TextBoxMbs2F.Text = TextBoxMbs3.Text;
                 }

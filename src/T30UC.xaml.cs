@@ -80,6 +80,7 @@ namespace DordeVan
             LabNumTextBox.Text = Properties.Settings1.Default.LabNumber;
             CompanyInfoTextBox.Text = Properties.Settings1.Default.CoInfo;
             CustomerInfoTextBox.Text = Properties.Settings1.Default.PrevCustomer;
+            TechTextBox.Text = Properties.Settings1.Default.Tech;
             this.BtnCreatePdf.Visibility = Visibility.Hidden;
             this.SampleDatePicker.SelectedDate = DateTime.Now;
             this.SampleDatePicker.CalendarClosed += SampleDatePicker_CalendarClosed;
@@ -1164,10 +1165,12 @@ namespace DordeVan
         {
             CalcAll();
             SaveData();
-            // A repeat test copies only the customer, project, source, sample details and sample
-            // date. All masses start empty.
+            // A repeat test copies only the customer, project, source, sample details, sample
+            // date, mode and sieve selection. All masses start empty.
             TestData n = new TestData((int)TestData.TestTypes.SieveWithT30);
             n.customer.Sdata[0] = td.customer.Sdata[0];
+            n.Idata[(int)T30IDATA.isCumulative] = td.Idata[(int)T30IDATA.isCumulative];
+            n.Idata[(int)T30IDATA.SieveCheckBoxes] = (int)SieveCheckBoxes;
             n.Sdata[(int)TestData.SDATA.wsID] = td.Sdata[(int)TestData.SDATA.wsID];
             n.Sdata[(int)TestData.SDATA.wsSource] = td.Sdata[(int)TestData.SDATA.wsSource];
             n.Sdata[(int)TestData.SDATA.wsSampleNumber] = td.Sdata[(int)TestData.SDATA.wsSampleNumber];

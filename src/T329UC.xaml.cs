@@ -235,10 +235,10 @@ namespace DordeVan
         {
             Utils u = new Utils();
             // Moisture is the loss on drying relative to the dry net mass. A 500 g container, 2500
-            // g initial and 2470 g final give (2000 - 1970) / 1970 * 100 = 1.52 %.
+            // g initial and 2470 g final give (2000 - 1970) / 1970 * 100 = 1.52 %; 0 until the final mass is entered.
             decimal pdif = (decimal)(td.Fdata[(int)T329FDATA.Mp0] - td.Fdata[(int)T329FDATA.ConMass]);
             decimal ndif = (decimal)(td.Fdata[(int)T329FDATA.FinalMass] - td.Fdata[(int)T329FDATA.ConMass]);
-            pdif = ndif != 0 ? (pdif - ndif) / ndif * 100 : 0;
+            pdif = ndif != 0 && td.Fdata[(int)T329FDATA.FinalMass] != 0 ? (pdif - ndif) / ndif * 100 : 0;
             td.Fdata[(int)T329FDATA.MOISTURE] = (float)pdif;
             TextBoxMassMoist.Text = u.Rf(pdif, 2);
         }
@@ -587,24 +587,26 @@ namespace DordeVan
         }
         void ClearAll()
         {
+            int selected = IntervalListBox.SelectedIndex;
             GridFinal.Visibility = WarnBorder.Visibility = BtnContinue.Visibility = Visibility.Collapsed;
             TextBoxPerDif.Text = TextBoxMassC.Text = "";
             int i;
             // With nothing selected, the title selected or the first interval selected, drying
             // restarts from the 90-minute interval. Mp0, the initial mass, is kept because
             // clearing starts at Mp1. Item s is the reading in Mp0 + s.
-            if (IntervalListBox.SelectedIndex < 2)
+            if (selected < 2)
             {
                 td.Idata[(int)T329IDATA.numCycles] = 0;
                 i = (int)T329FDATA.Mp1;
             }
             else
             {
-                i = (int)T329FDATA.Mp0 + IntervalListBox.SelectedIndex;
-                td.Idata[(int)T329IDATA.numCycles] = IntervalListBox.SelectedIndex - 1;
+                i = (int)T329FDATA.Mp0 + selected;
+                td.Idata[(int)T329IDATA.numCycles] = selected - 1;
             }
             for (int j = i; j <= (int)T329FDATA.Mp50; j++)
                 td.Fdata[j] = 0;
+            TextBoxMassI2.Text = new Utils().Rf((decimal)td.Fdata[(int)T329FDATA.Mp0 + td.Idata[(int)T329IDATA.numCycles]], 1);
             CalcInitialMass();
         }
         #region EventHandlers

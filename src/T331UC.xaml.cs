@@ -63,7 +63,8 @@ namespace DordeVan
             // page label and progress bar.
             TabControlT331Test.SelectedIndex = td.Idata[5];
             // This raises the bag handler, which syncs ComboBoxBags2 and runs CalcAll on td's
-            // current values.
+            // current values; with "Enter F manually" that clears F, so the stored F is kept in f.
+            float f = td.Fdata[10];
             ComboBoxBags.SelectedIndex = td.Idata[4];
             ComboBoxBags.SelectedIndex = td.Idata[4];
             CompanyInfoTextBox.Text = td.Sdata[0];
@@ -84,7 +85,7 @@ namespace DordeVan
             TextBoxMassB.Text = TextBoxMassBF.Text = td.Fdata[1].ToString("0.0");
             TextBoxMassC.Text = TextBoxMassCF.Text = td.Fdata[8].ToString("0.0");
             TextBoxMassE.Text = TextBoxMassEF.Text = td.Fdata[5].ToString("0.0");
-            TextBoxMassFF.Text = td.Fdata[10].ToString("0.###");
+            TextBoxMassFF.Text = f.ToString("0.###");
             TextBoxSumMassAB.Text = (td.Fdata[1] + td.Fdata[0]).ToString("0.0");
             TechTextBox.Text = td.Sdata[1];
             ThicknessTextBox.Text = td.Fdata[17].ToString("0.###");
