@@ -58,7 +58,9 @@ namespace DordeVan
             }
             else
             {
+                // Its SelectionChanged runs this method again and writes the caption.
                 ComboBoxTests.SelectedIndex = 0;
+                return;
             }
             // Test chooser
             BtnNewTest.Content = "Start New " + s + " Test";

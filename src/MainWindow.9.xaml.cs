@@ -288,7 +288,7 @@ namespace DordeVan
                 using var stream = new Windows.Storage.Streams.DataWriter();
                 stream.WriteBytes(data);
 
-                var writeSuccessful = await ch.WriteValueAsync(stream.DetachBuffer(), GattWriteOption.WriteWithoutResponse);
+                var writeSuccessful = await ch.WriteValueAsync(stream.DetachBuffer());
 
                 if (writeSuccessful == GattCommunicationStatus.Success)
                 {

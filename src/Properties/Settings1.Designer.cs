@@ -299,7 +299,7 @@ namespace DordeVan.Properties {
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8733/LeakTestWs.asmx")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8733/LeakTestWs.asmx")]
         public string ServiceUrl {
             get {
                 return ((string)(this["ServiceUrl"]));

@@ -51,7 +51,7 @@ public static class UpdateService
         // The request's s is en("RGS\t<user>\t<password>\t<packet id>").
         string[] fields = new CompUncomp().de(request.Element(Tempuri + "s").Value).Split('\t');
         string packetId = fields[^1];
-        string setup = Newest(folder, "I2 EMMA Setup ", 3), firmware = Newest(folder, "link_s_", 0);
+        string setup = Newest(folder, "I2 EMMA Setup *", 3), firmware = Newest(folder, "link_s_*.bin", 0);
 
         XElement result;
         if (request.Name.LocalName == "I2LeakTest2")
@@ -72,12 +72,12 @@ public static class UpdateService
     }
 
     /// <summary>
-    /// The newest file whose name starts with prefix, by the numbers in its name compared in
-    /// order (the last `last` of them when last is not 0), or "" when there is none.
+    /// The newest file whose name fits pattern, by the numbers in its name compared in order
+    /// (the last `last` of them when last is not 0), or "" when there is none.
     /// </summary>
-    static string Newest(string folder, string prefix, int last)
+    static string Newest(string folder, string pattern, int last)
     {
-        return Directory.GetFiles(folder).Where(f => Path.GetFileName(f).StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+        return Directory.GetFiles(folder, pattern, new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive })
             .Select(f => (file: f, version: Regex.Matches(Path.GetFileName(f), @"\d+").Select(m => int.Parse(m.Value)).TakeLast(last == 0 ? int.MaxValue : last).ToArray()))
             .OrderByDescending(v => v.version, Comparer<int[]>.Create((a, b) => a.Zip(b, (x, y) => x.CompareTo(y)).FirstOrDefault(c => c != 0, a.Length.CompareTo(b.Length))))
             .Select(v => v.file).FirstOrDefault() ?? "";

@@ -26,7 +26,8 @@ public class ServiceTests : IDisposable
         int port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
         listener = UpdateService.Start(port, folder);
-        Settings1.Default.ServiceUrl = "http://127.0.0.1:" + port + "/LeakTestWs.asmx";
+        // The default address, on the free port.
+        Settings1.Default.ServiceUrl = new UriBuilder((string)Settings1.Default.Properties["ServiceUrl"].DefaultValue) { Port = port }.ToString();
     }
 
     public void Dispose() => listener.Close();
@@ -40,6 +41,7 @@ public class ServiceTests : IDisposable
         File.WriteAllText(Path.Combine(folder, "I2 EMMA Setup 1.10.2.msi"), new string('b', 200));
         File.WriteAllText(Path.Combine(folder, "link_s_3_9.bin"), new string('c', 200));
         File.WriteAllText(Path.Combine(folder, "link_s_3_12.bin"), new string('d', 200));
+        File.WriteAllText(Path.Combine(folder, "link_s_3_13.zip"), "not firmware");
 
         Assert.Equal("I2 EMMA Setup 1.10.2.msi\tlink_s_3_12.bin", await AskVersions());
         WismgWebService client = new();
