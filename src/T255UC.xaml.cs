@@ -319,7 +319,7 @@ namespace DordeVan
             Utils u = new Utils();
             decimal numerator = (decimal)(td.Fdata[(int)T255FDATA.Mp0] - td.Fdata[(int)T255FDATA.ConMass]);
             decimal denominator = (decimal)(td.Fdata[(int)T255FDATA.FinalMass] - td.Fdata[(int)T255FDATA.ConMass]);
-            numerator = denominator != 0 ? (numerator - denominator) / denominator * 100 : 0;
+            numerator = denominator != 0 && td.Fdata[(int)T255FDATA.FinalMass] != 0 ? (numerator - denominator) / denominator * 100 : 0;
             td.Fdata[(int)T255FDATA.MOISTURE] = (float)numerator;
             TextBoxMassMoist.Text = u.Rf(numerator, 2);
         }
