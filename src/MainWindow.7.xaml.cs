@@ -146,7 +146,7 @@ namespace DordeVan
          string devicename = "";
          try
          {
-            var device = await BluetoothLEDevice.FromIdAsync(bleId);
+            using var device = await BluetoothLEDevice.FromIdAsync(bleId);
             if (device != null)
             {
                // Uncached makes the services come from the device rather than the system cache.
