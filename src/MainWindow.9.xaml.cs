@@ -34,7 +34,7 @@ namespace DordeVan
         /// <summary>
         /// Writes data to characteristic g with response, then reads the characteristic back and
         /// returns what it read. Error codes: 0 ok, 2 characteristic not found, 3 service not
-        /// found, 4 device not found, 5 the write threw.
+        /// found, 4 device not found, 5 the write failed or threw.
         /// </summary>
         async Task<(byte[], int)> Read(string bleId, Guid g, string v_reg, byte[] data)
         {
@@ -110,6 +110,7 @@ namespace DordeVan
                             else
                             {
                                 Status = "!!! Write Characteristic With Response Failed !!!!";
+                                error = 5;
                             }
                         }
                         catch (Exception ex)
