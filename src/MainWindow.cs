@@ -25,6 +25,8 @@ namespace DordeVan
             GattDeviceService gattDeviceService_SOUNDBARS = null;
             Status = "Getting BluetoothLEDevice";
             BluetoothLEDevice? bleDevice = await BluetoothLEDevice.FromIdAsync(bleId);
+            try
+            {
             if (bleDevice != null)
             {
                 // Discovery exceptions are swallowed here. The null service check below then
@@ -203,9 +205,6 @@ namespace DordeVan
                     {
                         Status = "!!! Get Characteristics For Serial Number Failed !!!";
                     }
-
-                    // The service is released before the device that owns it.
-                    gattDeviceService_SOUNDBARS.Dispose();
                 }
                 else
                 {
@@ -216,10 +215,16 @@ namespace DordeVan
             {
                 Status = "Get Device Failed!";
             }
-            bleDevice?.Dispose();
-            // Runs on every path, including failures, so the work area is always re-enabled when
-            // the call completes.
-            MainTabControl.IsEnabled = true;
+            }
+            finally
+            {
+                // The service is released before the device that owns it.
+                gattDeviceService_SOUNDBARS?.Dispose();
+                bleDevice?.Dispose();
+                // Runs on every path, including failures, so the work area is always re-enabled when
+                // the call completes.
+                MainTabControl.IsEnabled = true;
+            }
             return (weight, value, version, availableNames, SERIAL_NUMBER);
         }
 
