@@ -235,9 +235,9 @@ namespace DordeVan
             // it serves as the total. Otherwise the total comes from Fdata[122].
             decimal checkSum = td.Idata[4] != 0 ? (decimal)td.Fdata[91] : (decimal)td.Fdata[122];
             // The check sum is the total's deviation from the initial dry mass Fdata[1]: 1998.0
-            // against 2000.0 gives -0.10%. A total of zero or less shows 0.00%. Otherwise Fdata[1]
-            // must be nonzero, since decimal division by zero throws.
-            if (checkSum > 0)
+            // against 2000.0 gives -0.10%. A total of zero or less, or a zero Fdata[1], shows
+            // 0.00%.
+            if (checkSum > 0 && td.Fdata[1] != 0)
             {
                 checkSum -= (decimal)td.Fdata[1];
                 checkSum /= (decimal)td.Fdata[1];
@@ -467,9 +467,9 @@ namespace DordeVan
             l.Add(u.Rf((decimal)td.Fdata[1], 1) + " g");
             l.Add("Mass Verification");
             // Mass verification compares the T308 final mass Fdata[0] with the dry mass Fdata[1]:
-            // 2000.0 and 1996.0 give 0.20%. Fdata[0] must be nonzero.
+            // 2000.0 and 1996.0 give 0.20%. A zero Fdata[0] gives 0.
             decimal d = (decimal)td.Fdata[0] - (decimal)td.Fdata[1];
-            d /= (decimal)td.Fdata[0];
+            d = td.Fdata[0] == 0 ? 0 : d / (decimal)td.Fdata[0];
             d *= 100;
             l.Add(u.Rf(d, 2) + "%");
             l.Add("Dry Mass AASHTO T255");
@@ -486,7 +486,7 @@ namespace DordeVan
             // Check sum is Fdata[3] minus the total sieve mass, as a share of Fdata[1]. Example:
             // 1996.0 less 1994.0, over 1996.0, gives 0.10%.
             d = (decimal)td.Fdata[3] - totalMass;
-            d /= (decimal)td.Fdata[1];
+            d = td.Fdata[1] == 0 ? 0 : d / (decimal)td.Fdata[1];
             d *= 100;
             l.Add("Check Sum");
             l.Add(u.Rf(d, 2) + "%");
@@ -1413,9 +1413,10 @@ namespace DordeVan
                         case 0:
                             testList = "T 331";
                             SM = (decimal)x.Fdata[8];
-                            BagM = (decimal)x.Fdata[5];
+                            FM = (decimal)x.Fdata[5];
+                            BagM = (decimal)x.Fdata[1];
                             WaterM = (decimal)x.Fdata[10];
-                            DM = (decimal)x.Fdata[1];
+                            DM = (decimal)x.Fdata[0];
                             ABS = 0;
                             break;
                         case 4: 
@@ -1426,9 +1427,10 @@ namespace DordeVan
                         case 5: 
                             testList = "D6752";
                             SM = (decimal)x.Fdata[8];
-                            BagM = (decimal)x.Fdata[5];
+                            FM = (decimal)x.Fdata[5];
+                            BagM = (decimal)x.Fdata[1];
                             WaterM = (decimal)x.Fdata[10];
-                            DM = (decimal)x.Fdata[1];
+                            DM = (decimal)x.Fdata[0];
                             ABS = 0;
                             break;
                     }
