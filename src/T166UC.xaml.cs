@@ -418,6 +418,7 @@ namespace DordeVan
                     // The value goes through text so the tag-driven path used for typed input also
                     // handles scale readings.
                     GetWeight(mass.ToString(), v);
+                    CalcAll();
                 }
             }
             IsEnabled = true;
