@@ -242,14 +242,15 @@ namespace DordeVan
             LabelGmb.Content = "";
             GridDens.Visibility = BtnCreatePdf.Visibility = Visibility.Hidden;
             LabelGmb.FontSize = 16;
-            if (CalculateI2BagF(td.Fdata[8], td.Fdata[1], out td.Fdata[10]))
+            bool manualF = ComboBoxBags.SelectedIndex < 0 || ComboBoxBags.SelectedIndex > 2;
+            if (CalculateI2BagF(td.Fdata[8], td.Fdata[1], out td.Fdata[10]) && !manualF)
             {
                 // New text here raises TextBoxMassFF's TextChanged, which re-enters CalcAll. The
                 // inner pass writes identical text, and identical text raises no further event, so
                 // the loop stops.
                 TextBoxMassFF.Text = td.Fdata[10].ToString("0.###"); 
             }
-            else TextBoxMassFF.Text = "";
+            else if (!manualF) TextBoxMassFF.Text = "";
             // Missing masses are reported before drift, and only the first failing check is shown.
             // A zero A also makes p NaN or infinite, so it must be caught here.
             if (td.Fdata[0] <= 0.0f) LabelGmb.Content = "You must have a valid Dry Mass value!";
@@ -572,6 +573,7 @@ namespace DordeVan
                 if (tag != null)
                 {
                     GetWeight(ScaleValue, tag);
+                    CalcAll();
                 }
 
             }
