@@ -223,9 +223,10 @@ namespace DordeVan
                     LabelGmb.Content = "";
                     BtnCreatePdf.Visibility = Visibility.Hidden;
                     LabelGmb.FontSize = 16;
-                    if (CalculateI2BagF(td.Fdata[8], td.Fdata[1], out td.Fdata[10]))
+                    bool manualF = ComboBoxBags.SelectedIndex < 0 || ComboBoxBags.SelectedIndex > 2;
+                    if (CalculateI2BagF(td.Fdata[8], td.Fdata[1], out td.Fdata[10]) && !manualF)
                         TextBoxMassFF.Text = td.Fdata[10].ToString("0.###");
-                    else TextBoxMassFF.Text = "";
+                    else if (!manualF) TextBoxMassFF.Text = "";
                     if(td.Fdata[0] <= 0)
                     {
                         LabelGmb.Content = "You must have a valid Dry Mass value!";
