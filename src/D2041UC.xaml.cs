@@ -1054,7 +1054,10 @@ namespace DordeVan
             float mass = await mw.ReadScaleValue();
             // float.MinValue is treated as a failed read and stores nothing.
             if (button.Tag != null && mass != float.MinValue)
+            {
                 GetWeight(mass, button.Tag.ToString());
+                _ = CalcAll();
+            }
             this.IsEnabled = true;
         }
 

@@ -586,6 +586,7 @@ namespace DordeVan
                 if (s != null)
                 {
                     GetWeight(mass, s);
+                    CalcAll();
                 }
             }
             this.IsEnabled = true;

@@ -467,7 +467,10 @@ namespace DordeVan
             {
                 string tag = b.Tag.ToString();
                 if (tag != null)
+                {
                     GetWeight(w, tag);
+                    CalcAll();
+                }
             }
             this.IsEnabled = true;
         }

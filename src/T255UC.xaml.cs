@@ -642,7 +642,10 @@ namespace DordeVan
                 {
                     string tag = ((b as Button).Tag).ToString();
                     if (tag != null)
+                    {
                         GetWeight(t, tag);
+                        CalcAll();
+                    }
                 }
             }
             IsEnabled = true;

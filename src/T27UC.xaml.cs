@@ -925,8 +925,10 @@ namespace DordeVan {
             // float.MinValue marks a failed read and leaves the data unchanged.
             if (button.Tag is not null && Mass != float.MinValue) {
                 string? somestring = button.Tag.ToString();
-                if (somestring is not null)
+                if (somestring is not null) {
                     GetWeight(Mass, somestring);
+                    this.CalcAll();
+                }
             }
             this.IsEnabled = true;
         }

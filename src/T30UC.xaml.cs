@@ -915,7 +915,10 @@ namespace DordeVan
             {
                 var t = b.Tag.ToString();
                 if (t != null)
+                {
                     GetWeight(m, t);
+                    CalcAll();
+                }
             }
 
             IsEnabled = true;

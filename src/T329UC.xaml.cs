@@ -704,7 +704,7 @@ namespace DordeVan
             // float.MinValue from ReadScaleValue marks a failed read, which is ignored. The
             // button's Tag routes the reading the same way as the matching text box.
             if (but.Tag != null && Mass != float.MinValue)
-            { GetWeight(Mass, but.Tag.ToString()); }
+            { GetWeight(Mass, but.Tag.ToString()); CalcAll(); }
             IsEnabled = true;
         }
 
