@@ -52,6 +52,7 @@ namespace DordeVan
 
       // BT_Code: BluetoothLEDevice.FromIdAsync must be called from a UI thread because it may prompt for consent.
       bluetoothLeDevice = await BluetoothLEDevice.FromIdAsync(bleId);
+      try {
       if (bluetoothLeDevice != null) {
           GattDeviceServicesResult result = null;
           try {
@@ -97,15 +98,15 @@ namespace DordeVan
               } else {
                   this.Status = "!!! Get Characteristic Failed !!!";
               }
-
-              // The service is disposed before the device it came from.
-              service.Dispose();
           } else {
               this.Status = "!!! Get Service Failed !!!";
           }
       }
-
-      bluetoothLeDevice?.Dispose();
+      } finally {
+          // The service is disposed before the device it came from.
+          service?.Dispose();
+          bluetoothLeDevice?.Dispose();
+      }
 
       return (ret, data);
     }

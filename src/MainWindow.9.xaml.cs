@@ -160,6 +160,8 @@ namespace DordeVan
             bleDevice = await BluetoothLEDevice.FromIdAsync(bleId);
             // Get the MiBand Service
             GattDeviceService MiBandService = null;
+            try
+            {
             if (bleDevice != null)
             {
                 try
@@ -228,7 +230,6 @@ namespace DordeVan
                         Status = "!!! Get Characteristic Failed !!!";
                         error = 2;
                     }
-                    MiBandService.Dispose();
                 }
                 else
                 {
@@ -241,9 +242,13 @@ namespace DordeVan
                 Status = "Get Device Failed!";
                 error = 4;
             }
-
-            bleDevice?.Dispose();
-            MainTabControl.IsEnabled = true;
+            }
+            finally
+            {
+                MiBandService?.Dispose();
+                bleDevice?.Dispose();
+                MainTabControl.IsEnabled = true;
+            }
             return error;
         }
 
