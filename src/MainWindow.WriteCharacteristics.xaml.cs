@@ -42,8 +42,8 @@ namespace DordeVan
             BluetoothLEDevice bleDevice = null;
             Status = "Getting BluetoothLEDevice";
             bleDevice = await BluetoothLEDevice.FromIdAsync(bleId);
-            // Get the MiBand Service
-            GattDeviceService MiBandService = null;
+            // Get the scale's service
+            GattDeviceService scaleService = null;
             if (bleDevice != null)
             {
                 try
@@ -64,7 +64,7 @@ namespace DordeVan
                             if (sId.Equals(serviceGuid0181))
                             {
                                 Status = "Got Our Service";
-                                MiBandService = service;
+                                scaleService = service;
                                 break;
                             }
                         }
@@ -75,10 +75,10 @@ namespace DordeVan
                     error = 1;
                     e.ToString();
                 }
-                if (MiBandService != null)
+                if (scaleService != null)
                 {
                     Status = "Getting Uncached Characteristic";
-                    GattCharacteristicsResult chrs = await MiBandService.GetCharacteristicsForUuidAsync(g, BluetoothCacheMode.Uncached);//https://learn.microsoft.com/en-us/windows/uwp/devices-sensors/gatt-client
+                    GattCharacteristicsResult chrs = await scaleService.GetCharacteristicsForUuidAsync(g, BluetoothCacheMode.Uncached);//https://learn.microsoft.com/en-us/windows/uwp/devices-sensors/gatt-client
                     PrintStatus(chrs.Status, "Get Uncached Characteristic");
                     if (chrs != null && chrs.Status == GattCommunicationStatus.Success && chrs.Characteristics.Count > 0)
                     {
@@ -125,7 +125,7 @@ namespace DordeVan
                         Status = "!!! Get Characteristic Failed !!!";
                         error = 2;
                     }
-                    MiBandService.Dispose();
+                    scaleService.Dispose();
                 }
                 else
                 {
@@ -158,8 +158,8 @@ namespace DordeVan
             BluetoothLEDevice bleDevice = null;
             Status = "Getting BluetoothLEDevice";
             bleDevice = await BluetoothLEDevice.FromIdAsync(bleId);
-            // Get the MiBand Service
-            GattDeviceService MiBandService = null;
+            // Get the scale's service
+            GattDeviceService scaleService = null;
             try
             {
             if (bleDevice != null)
@@ -179,7 +179,7 @@ namespace DordeVan
                             if (sId.Equals(serviceGuid0181))
                             {
                                 Status = "Got Our Service";
-                                MiBandService = service;
+                                scaleService = service;
                                 break;
                             }
                         }
@@ -190,10 +190,10 @@ namespace DordeVan
                     error = 1;
                     e.ToString();
                 }
-                if (MiBandService != null)
+                if (scaleService != null)
                 {
                     Status = "Getting Uncached Characteristic";
-                    GattCharacteristicsResult chrs = await MiBandService.GetCharacteristicsForUuidAsync(g, BluetoothCacheMode.Uncached);//https://learn.microsoft.com/en-us/windows/uwp/devices-sensors/gatt-client
+                    GattCharacteristicsResult chrs = await scaleService.GetCharacteristicsForUuidAsync(g, BluetoothCacheMode.Uncached);//https://learn.microsoft.com/en-us/windows/uwp/devices-sensors/gatt-client
                     PrintStatus(chrs.Status, "Get Uncached Characteristic");
                     if (chrs != null && chrs.Status == GattCommunicationStatus.Success && chrs.Characteristics.Count > 0)
                     {
@@ -245,7 +245,7 @@ namespace DordeVan
             }
             finally
             {
-                MiBandService?.Dispose();
+                scaleService?.Dispose();
                 bleDevice?.Dispose();
                 MainTabControl.IsEnabled = true;
             }

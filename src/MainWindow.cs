@@ -22,7 +22,7 @@ namespace DordeVan
             string value = "";
             string SERIAL_NUMBER = "";
             List<string> availableNames = new List<string>();
-            GattDeviceService gattDeviceService_SOUNDBARS = null;
+            GattDeviceService scaleService = null;
             Status = "Getting BluetoothLEDevice";
             BluetoothLEDevice? bleDevice = await BluetoothLEDevice.FromIdAsync(bleId);
             try
@@ -47,17 +47,17 @@ namespace DordeVan
                             if (ev.Equals(serviceGuid0181))
                             {
                                 Status = "Got Our Service";
-                                gattDeviceService_SOUNDBARS = gs;
+                                scaleService = gs;
                                 break;
                             }
                         }
                     }
                 }
                 catch (Exception ex){ex.ToString();}
-                if (gattDeviceService_SOUNDBARS != null)
+                if (scaleService != null)
                 {
                     Status = "Getting Characteristics For Weight";
-                    var cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(writeCommandGuidDAEF, BluetoothCacheMode.Uncached);
+                    var cgcr = await scaleService.GetCharacteristicsForUuidAsync(writeCommandGuidDAEF, BluetoothCacheMode.Uncached);
                     PrintStatus(cgcr.Status, "Get Characteristics For Command");
                     bool success;
                     byte[] output;
@@ -66,7 +66,7 @@ namespace DordeVan
                     {
                         GattCharacteristic commandCharacteristic = cgcr.Characteristics[0];
                         Status = "Getting Characteristics For Weight";
-                        cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(readMassGuidFEED);
+                        cgcr = await scaleService.GetCharacteristicsForUuidAsync(readMassGuidFEED);
                         PrintStatus(cgcr.Status, "Get Characteristics For Command");
                         if (cgcr != null && cgcr.Status == GattCommunicationStatus.Success && cgcr.Characteristics.Count > 0)
                         {
@@ -116,7 +116,7 @@ namespace DordeVan
                         Status = "!!! Get Characteristics For Weight Failed !!!";
                     }
                     Status = "Getting Characteristics For Name";
-                    cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(supportedScalesGuid0123);
+                    cgcr = await scaleService.GetCharacteristicsForUuidAsync(supportedScalesGuid0123);
                     PrintStatus(cgcr.Status, "Get Characteristics For Name");
                     if (cgcr != null && cgcr.Status == GattCommunicationStatus.Success && cgcr.Characteristics.Count > 0)
                     {
@@ -144,7 +144,7 @@ namespace DordeVan
                         Status = "!!! Get Characteristics For Name Failed !!!";
                     }
                     Status = "Getting Characteristics For Weight";
-                    cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(scaleTypeGuidA3BE);
+                    cgcr = await scaleService.GetCharacteristicsForUuidAsync(scaleTypeGuidA3BE);
                     PrintStatus(cgcr.Status, "Get Characteristics For Weight");
                     if (cgcr != null && cgcr.Status == GattCommunicationStatus.Success && cgcr.Characteristics.Count > 0)
                     {
@@ -163,7 +163,7 @@ namespace DordeVan
                         Status = "!!! Get Characteristics For Weight Failed !!!";
                     }
                     Status = "Getting Characteristics For Version";
-                    cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(GuidFwVerBEEF);
+                    cgcr = await scaleService.GetCharacteristicsForUuidAsync(GuidFwVerBEEF);
                     PrintStatus(cgcr.Status, "Get Characteristics For Version");
                     // Reset before the read so that a failed read leaves an empty list rather than
                     // the previous device's values.
@@ -183,7 +183,7 @@ namespace DordeVan
                         Status = "!!! Get Characteristics For Version Failed !!!";
                     }
                     Status = "Getting Characteristics For Serial Number";
-                    cgcr = await gattDeviceService_SOUNDBARS.GetCharacteristicsForUuidAsync(TbLinkS_IdGuidCOFE);
+                    cgcr = await scaleService.GetCharacteristicsForUuidAsync(TbLinkS_IdGuidCOFE);
                     PrintStatus(cgcr.Status, "Get Characteristics For Serial Number");
                     if (cgcr != null && cgcr.Status == GattCommunicationStatus.Success && cgcr.Characteristics.Count > 0)
                     {
@@ -219,7 +219,7 @@ namespace DordeVan
             finally
             {
                 // The service is released before the device that owns it.
-                gattDeviceService_SOUNDBARS?.Dispose();
+                scaleService?.Dispose();
                 bleDevice?.Dispose();
                 // Runs on every path, including failures, so the work area is always re-enabled when
                 // the call completes.

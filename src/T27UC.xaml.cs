@@ -835,8 +835,8 @@ namespace DordeVan {
         private void TextBoxMass_PreviewKeyDown(object sender, KeyEventArgs e) {
             if (e.Key == Key.Enter) {
                 // The tag of the box being left selects the next control in SetFocus.
-                string? somestring = ((TextBox)sender).Tag.ToString();
-                if (somestring is not null) SetFocus(somestring);
+                string? tag = ((TextBox)sender).Tag.ToString();
+                if (tag is not null) SetFocus(tag);
             }
         }
 
@@ -924,9 +924,9 @@ namespace DordeVan {
             float Mass = await mw.ReadScaleValue();
             // float.MinValue marks a failed read and leaves the data unchanged.
             if (button.Tag is not null && Mass != float.MinValue) {
-                string? somestring = button.Tag.ToString();
-                if (somestring is not null) {
-                    GetWeight(Mass, somestring);
+                string? tag = button.Tag.ToString();
+                if (tag is not null) {
+                    GetWeight(Mass, tag);
                     this.CalcAll();
                 }
             }
