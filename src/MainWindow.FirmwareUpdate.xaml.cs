@@ -57,7 +57,7 @@ namespace DordeVan
                                                 abcdCharacteristic = charResult.Characteristics[0];
 
                                                 DispatchProgress("Starting Update", fup, 0);
-                                                var wroteIt = await WriteCharacteristic(daefCharacteristic, BitConverter.GetBytes((int)0));
+                                                var wroteIt = await WriteCharacteristic(daefCharacteristic, BitConverter.GetBytes(0));
                                                 if (wroteIt) {
                                                     // Ceiling division. For 1000 bytes and incr 240 this
                                                     // gives 4, and 4 * 240 = 960 < 1000 raises it to 5
@@ -95,7 +95,7 @@ namespace DordeVan
                                                                 } else {
                                                                     await Task.Delay(50);
                                                                     if (ii == 2) {
-                                                                        await AbortUpdateAsync("Writing Packet Failed! " + i + " of " + numLoops + "\n\n" + errMsg, fup, (int)10, daefCharacteristic);
+                                                                        await AbortUpdateAsync("Writing Packet Failed! " + i + " of " + numLoops + "\n\n" + errMsg, fup, 10, daefCharacteristic);
                                                                         return;
                                                                     }
                                                                 }
@@ -192,7 +192,7 @@ namespace DordeVan
                                                             readCheckSums.Add(sum);
                                                             if (readCheckSum != sum) {
                                                                 var err = "CS FAILED! Sending Packet " + i + " of " + numLoops + " Expected: " + readCheckSum + " Received: " + sum;
-                                                                await AbortUpdateAsync(err + "\n\n" + errMsg, fup, (int)9, daefCharacteristic);
+                                                                await AbortUpdateAsync(err + "\n\n" + errMsg, fup, 9, daefCharacteristic);
                                                                 return;
                                                             } else {
                                                                 // The checksum matched, so the image is confirmed
@@ -203,7 +203,7 @@ namespace DordeVan
                                                                         // Written without response because the device
                                                                         // reboots after this command and may not acknowledge
                                                                         // it.
-                                                                        await WriteCharacteristicNoResponse(daefCharacteristic, BitConverter.GetBytes((int)1));
+                                                                        await WriteCharacteristicNoResponse(daefCharacteristic, BitConverter.GetBytes(1));
                                                                         // BT Module should reboot itself
                                                                         DispatchProgress("Firmware Update Complete!\n\n" + errMsg, fup, 99);
                                                                     } else {
@@ -224,28 +224,28 @@ namespace DordeVan
                                                         await AbortUpdateAsync("ERROR! FEED=NULL!\n\n" + errMsg, fup, 8, daefCharacteristic);
                                                     }
                                                 } else {
-                                                    await AbortUpdateAsync("Starting Update Failed!\n\n" + errMsg, fup, (int)7, null);
+                                                    await AbortUpdateAsync("Starting Update Failed!\n\n" + errMsg, fup, 7, null);
                                                 }
                                             } else {
-                                                await AbortUpdateAsync("Get Chararacteristic Update Failed\n\n" + errMsg, fup, (int)6, null);
+                                                await AbortUpdateAsync("Get Chararacteristic Update Failed\n\n" + errMsg, fup, 6, null);
                                             }
                                         } else {
-                                            await AbortUpdateAsync("Get Chararacteristic Weight Failed!\n\n" + errMsg, fup, (int)5, null);
+                                            await AbortUpdateAsync("Get Chararacteristic Weight Failed!\n\n" + errMsg, fup, 5, null);
                                         }
                                     } else {
-                                        await AbortUpdateAsync("Get Chararacteristic Command Failed!\n\n" + errMsg, fup, (int)4, null);
+                                        await AbortUpdateAsync("Get Chararacteristic Command Failed!\n\n" + errMsg, fup, 4, null);
                                     }
                                     // Only the first service matching 0181 is used. Reaching the
                                     // line after the loop means no service matched.
                                     return;
                                 }
                             }
-                            await AbortUpdateAsync("Get The Service Failed!\n\n" + errMsg, fup, (int)3, null);
+                            await AbortUpdateAsync("Get The Service Failed!\n\n" + errMsg, fup, 3, null);
                         } else {
-                            await AbortUpdateAsync("Get Services Failed!\n\n" + errMsg, fup, (int)2, null);
+                            await AbortUpdateAsync("Get Services Failed!\n\n" + errMsg, fup, 2, null);
                         }
                     } else {
-                        await AbortUpdateAsync("Get Device Failed!\n\n" + errMsg, fup, (int)1, null);
+                        await AbortUpdateAsync("Get Device Failed!\n\n" + errMsg, fup, 1, null);
                     }
                 }
             } catch (Exception ex) {

@@ -525,9 +525,7 @@ namespace DordeVan
         {
             String err = "";
             byte[] rga = new byte[] { (byte)'R', (byte)'G', (byte)'S', 0 };
-            string s;
             var client = new WismgWebService();
-            s = Encoding.UTF8.GetString(rga, 0, rga.Length);
             byte[] ba = await client.GetMsiAsync(rga, pktId, "YOUR_SERVICE_KEY", "EMMA APPLICATION");
             if (ba.Length > 100)
             {
@@ -570,9 +568,7 @@ namespace DordeVan
                 {
                     List<int> ValVer;
                     byte[] rga = new byte[] { (byte)'R', (byte)'G', (byte)'S', 0 };
-                    string s;
                     var client = new WismgWebService();
-                    s = Encoding.UTF8.GetString(rga, 0, rga.Length);
                     string g = await client.UploadByteArrayAsync(rga, 271213, "YOUR_SERVICE_KEY", "EMMA APPLICATION");
                     string[] fn = g.Split('\t');
 

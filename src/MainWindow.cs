@@ -75,7 +75,7 @@ namespace DordeVan
                             // The command 0x02 is sent as a four-byte int (02 00 00 00 on
                             // little-endian). It must be written before the weight read so the
                             // scale produces a fresh value.
-                            await WriteCharacteristic(commandCharacteristic, BitConverter.GetBytes((int)0x02));
+                            await WriteCharacteristic(commandCharacteristic, BitConverter.GetBytes(0x02));
                             Status = "Waiting for Scale";
                             // Gives the scale time to answer the command before the value is read.
                             await Task.Delay(250);

@@ -640,7 +640,7 @@ namespace DordeVan
                 // float.MinValue is treated as a failed read and leaves the fields unchanged.
                 if (t != float.MinValue)
                 {
-                    string tag = ((b as Button).Tag).ToString();
+                    string tag = b.Tag.ToString();
                     if (tag != null)
                     {
                         GetWeight(t, tag);

@@ -908,8 +908,7 @@ namespace DordeVan
             IsEnabled = false;
 
             var b = (Button)sender;
-            Task<float> p = mw.ReadScaleValue();
-            float m = await p;
+            float m = await mw.ReadScaleValue();
             // A reading of float.MinValue is not applied.
             if (b.Tag != null && m != float.MinValue)
             {
@@ -1282,7 +1281,7 @@ namespace DordeVan
                 return;
             Utils u = new Utils();
             uint tempU = this.SieveCheckBoxes;
-            int j = 0, k = 0, p = 0;
+            int j = 0, p = 0;
             for (int i = 0; i < u.Svmm.Length; ++i)
             {
                 // IsChecked is set before the handlers are attached, so building the boxes does

@@ -45,9 +45,6 @@ namespace DordeVan {
 			string s = cu.en(new string("RGS\t" + userName + "\t" + pwd + "\t" + pktId));
 
 			// Use the generated LeakTestClient to call the web service
-			I2LeakTest2Request req = 
-				new(new I2LeakTest2RequestBody(s, ba));
-
 			LeakTestWsSoapClient wisClient =
 				new LeakTestWsSoapClient(LeakTestWsSoapClient.EndpointConfiguration.LeakTestWsSoap);
 
@@ -65,9 +62,6 @@ namespace DordeVan {
 			string s = cu.en(new string("RGS\t" + userName + "\t" + pwd + "\t" + pktId));
 
 			// Use the generated LeakTestClient to call the web service
-			I2LeakTest3Request req = 
-				new(new I2LeakTest3RequestBody(s));
-
 			LeakTestWsSoapClient wisClient =
 				new LeakTestWsSoapClient(LeakTestWsSoapClient.EndpointConfiguration.LeakTestWsSoap);
 
@@ -94,8 +88,6 @@ namespace DordeVan {
 			string content = cu.en(new string(s + "\t" + DordeVan.Properties.Settings1.Default.Username + "\t" + pwd + "\t" + pktId));
 
 			// Use the generated LeakTestClient to call the web service
-			I2LeakTest3Request req = new(new I2LeakTest3RequestBody(content));
-
 			LeakTestWsSoapClient testWsSoapClient =
 				new LeakTestWsSoapClient(LeakTestWsSoapClient.EndpointConfiguration.LeakTestWsSoap);
 
