@@ -34,7 +34,7 @@ namespace DordeVan
         /// <summary>
         /// Writes data to characteristic g with response, then reads the characteristic back and
         /// returns what it read. Error codes: 0 ok, 2 characteristic not found, 3 service not
-        /// found, 4 device not found, 5 the write failed or threw.
+        /// found, 4 device not found, 5 the write failed or threw, 6 the read-back failed.
         /// </summary>
         async Task<(byte[], int)> Read(string bleId, Guid g, string v_reg, byte[] data)
         {
@@ -96,8 +96,6 @@ namespace DordeVan
                             {
                                 Status = "Success!";
                                 (bool, byte[]) redata = await ReadCharacteristic(ch);
-                                // If the read fails, the caller gets its own request bytes back
-                                // and error stays 0.
                                 if (redata.Item1)
                                 {
                                     data = redata.Item2;
@@ -105,6 +103,7 @@ namespace DordeVan
                                 else
                                 {
                                     Status = "!!! Unable to Read Characteristic !!!!";
+                                    error = 6;
                                 }
                             }
                             else

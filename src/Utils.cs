@@ -1094,7 +1094,7 @@ namespace DordeVan
                 // '+' is never inserted. It only strips a leading minus and keeps the caret on the
                 // same character.
                 case '+':
-                    if (txtBx.Text[0] == '-') //remove - sign
+                    if (txtBx.Text.StartsWith('-')) //remove - sign
                     {
                         txtBx.Text = txtBx.Text.Substring(1);
                         if (locationOfChar > 0)
@@ -1279,6 +1279,11 @@ namespace DordeVan
                     testStr, checkForDuplicates, td.Sdata[(int)TestData.STRINGS.TEST_PATH], isProject, comment);
             }
 
+            // An empty path means GetPath could not create the folder, and nothing is saved.
+            if (td.Sdata[(int)TestData.STRINGS.TEST_PATH].Length == 0)
+            {
+                return false;
+            }
             // The last three characters are replaced with "xml", so the stored path must end in a
             // three-letter extension.
             string path = td.Sdata[(int)TestData.STRINGS.TEST_PATH].Substring(0, td.Sdata[(int)TestData.STRINGS.TEST_PATH].Length - 3) + "xml";
@@ -1410,7 +1415,7 @@ namespace DordeVan
             // Fdata values follow only while room remains after Idata.
             for (i = 0; i < (int)TestData.RESULTS.END; i++)
             {
-                if (total > 400)
+                if (total >= 400)
                 {
                     break;
                 }
@@ -1649,7 +1654,7 @@ namespace DordeVan
 
             // When the record gets a new name, the file at the old path goes to the Recycle Bin so
             // no second copy is left behind.
-            if (testPath != null && testPath.Length > 0 && !testPath.Equals(newPath) && File.Exists(testPath))
+            if (testPath != null && testPath.Length > 0 && newPath.Length > 0 && !testPath.Equals(newPath) && File.Exists(testPath))
             {
                 //moves old projectID.txt to the Recycle Bin
                 FileSystem.DeleteFile(testPath, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);

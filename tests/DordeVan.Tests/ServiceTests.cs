@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using DordeVan;
 using DordeVan.Properties;
 using DordeVan.Stubs;
@@ -57,6 +59,33 @@ public class ServiceTests : IDisposable
         string[] fn = (await AskVersions()).Split('\t');
         Assert.Equal("I2 EMMA Setup 1.0.1.msi", fn[0]);
         Assert.False(fn[1].StartsWith("link_s_"));
+    }
+
+    [Fact]
+    public async Task CloudUploadKeepsTheCustomerAtItsFixedPlace()
+    {
+        listener.Stop();
+        using HttpListener own = new();
+        own.Prefixes.Add(listener.Prefixes.Single());
+        own.Start();
+        TestData td = new((int)TESTS.T209);
+        Array.Fill(td.Sdata, "");
+        td.customer.Sdata[0] = "";
+        td.Idata[(int)TestData.INDATAS.WSID] = 7;
+
+        Task upload = new Utils().SaveCloudAsync(td);
+        HttpListenerContext context = await own.GetContextAsync();
+        string ba = XDocument.Load(context.Request.InputStream).Descendants(XName.Get("ba", "http://tempuri.org/")).Single().Value;
+        context.Response.ContentType = "text/xml";
+        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>"
+            + "<I2LeakTest2Response xmlns=\"http://tempuri.org/\"><I2LeakTest2Result/></I2LeakTest2Response></s:Body></s:Envelope>"));
+        context.Response.Close();
+        await upload;
+
+        // Header 57, 10 + 10 empty text lines, 400 numeric bytes, then the customer: deleted flag, WSID, lab, 8 lines.
+        byte[] sent = new CompUncomp().decryptByteArray(Convert.FromBase64String(ba));
+        Assert.Equal(494, sent.Length);
+        Assert.Equal(7, BitConverter.ToInt32(sent, 478));
     }
 
     [Fact]
